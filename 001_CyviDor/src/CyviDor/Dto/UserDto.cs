@@ -1,0 +1,6 @@
+namespace cyviDor.Dto
+{
+    class UserDto
+    {
+    }
+}

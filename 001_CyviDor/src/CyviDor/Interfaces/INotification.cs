@@ -1,0 +1,7 @@
+namespace cyviDor.Interfaces
+{
+    public interface INotification
+    {
+        void CreateNotification(string title, string message);
+    }
+}

@@ -1,0 +1,9 @@
+namespace cyviDor.Model.Payu
+{
+    class TypeId
+    {
+        public string id { get; set; }
+        public string name { get; set; }
+
+    }
+}

@@ -1,0 +1,9 @@
+namespace cyviDor.Model.Payu
+{
+    public class FeaturesClient
+    {
+        public string id { get; set; }
+        public string name { get; set; }
+
+    }
+}

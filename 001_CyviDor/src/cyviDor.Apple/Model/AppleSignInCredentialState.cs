@@ -1,0 +1,10 @@
+namespace cyviDor.Apple.Model
+{
+    public enum AppleSignInCredentialState
+    {
+        Authorized,
+        Revoked,
+        NotFound,
+        Unknown
+    }
+}

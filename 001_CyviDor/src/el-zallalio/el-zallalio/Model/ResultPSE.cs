@@ -1,0 +1,7 @@
+namespace cyviDor.Model
+{
+    class ResultPSE
+    {
+        public string Result { get; set; }
+    }
+}
