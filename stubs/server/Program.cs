@@ -101,6 +101,7 @@ namespace CyviDorServer
         readonly List<JsonObject> charges = new List<JsonObject>();
         readonly Dictionary<string, JsonObject> payuTokens = new Dictionary<string, JsonObject>();
         readonly Dictionary<string, JsonObject> pseTransactions = new Dictionary<string, JsonObject>();
+        long payuOrders = 100000000;
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
         public Handlers(JsonObject seed) { this.seed = seed; }
@@ -461,7 +462,7 @@ namespace CyviDorServer
                     string signature = Md5(string.Join("~", Str(config["apiKey"]), Str(config["merchantId"]), Str(order["referenceCode"]), value, currency));
                     if (!string.Equals(signature, Str(order["signature"]), StringComparison.OrdinalIgnoreCase)) return Fail("Invalid signature");
                     bool test = Str(body["test"]) == "true";
-                    string orderId = (100000000 + orders.Count + pseTransactions.Count + charges.Count).ToString(Inv), txId = Guid.NewGuid().ToString();
+                    string orderId = (++payuOrders).ToString(Inv), txId = Guid.NewGuid().ToString();
                     var answer = new JsonObject
                     {
                         ["orderId"] = orderId, ["transactionId"] = txId, ["operationDate"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss", Inv),

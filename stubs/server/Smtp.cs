@@ -175,6 +175,7 @@ namespace CyviDorServer
                                     data.Append(l.StartsWith("..") ? l.Substring(1) : l).Append("\r\n");
                                 string id = DateTime.Now.ToString("yyyyMMdd-HHmmss-fff") + "-" + Guid.NewGuid().ToString("N").Substring(0, 8);
                                 string head = $"X-Envelope-From: {from}\r\nX-Recipients: {string.Join(", ", recipients)}\r\nX-Authenticated-User: {user}\r\n";
+                                Directory.CreateDirectory(mailbox);
                                 await File.WriteAllTextAsync(Path.Combine(mailbox, id + ".eml"), head + data, Encoding.Latin1);
                                 from = null; recipients.Clear();
                                 await writer.WriteLineAsync("250 2.0.0 OK queued as " + id);
