@@ -164,7 +164,8 @@ namespace CyviDorServer
         static double Num(JsonNode n)
         {
             if (n == null) return 0;
-            return double.TryParse(Str(n), NumberStyles.Float, Inv, out double d) ? d : 0;
+            string s = Str(n);
+            return double.TryParse(s, NumberStyles.Float, Inv, out double d) || double.TryParse(s.Replace(',', '.'), NumberStyles.Float, Inv, out d) ? d : 0;
         }
         static string Now() => DateTime.Now.ToString("o", Inv);
         static DateTime Date(JsonNode n) => DateTime.TryParse(Str(n), Inv, DateTimeStyles.None, out DateTime d) ? d : DateTime.MinValue;
@@ -297,14 +298,13 @@ namespace CyviDorServer
             status = status.ToUpperInvariant();
             o["status"] = status;
             o["complete"] = status == "COMPLETE" || status == "CANCELED";
-            // A completed order earns the user points: pointsConfig for each dollarsConfig spent.
-            var rewards = seed["config"]["rewards"];
-            if (status == "COMPLETE" && o["pointsEarned"] == null && (bool)rewards["rewardsEnabled"]
+            // A completed order earns the user the points the app computed for it (orderRewards.pointsOrder > 0).
+            int earned = (int)Num(o["orderRewards"]?["pointsOrder"]);
+            if (status == "COMPLETE" && earned > 0 && o["pointsCredited"] == null
                 && users.TryGetValue(Str(o["user"]?["email"]) ?? "", out var u) && u["rewards"] is JsonObject ur)
             {
-                int earned = (int)(Math.Floor(Num(o["subTotal"]) / Num(rewards["dollarsConfig"])) * Num(rewards["pointsConfig"]));
                 ur["totalPoints"] = (int)Num(ur["totalPoints"]) + earned;
-                o["pointsEarned"] = earned;
+                o["pointsCredited"] = earned;
             }
             return Results.Json(o.DeepClone());
         });
@@ -498,7 +498,7 @@ namespace CyviDorServer
                         answer["responseCode"] = code ?? "APPROVED";
                         answer["responseMessage"] = code == null ? "Approved" : error ?? (code == "ANTIFRAUD_REJECTED" ? "Rejected by the test rule (holder name is not APPROVED)" : "Declined by the card's bank");
                         answer["paymentNetworkResponseCode"] = code == null ? "00" : "05";
-                        answer["authorizationCode"] = code == null ? new Random().Next(100000, 999999).ToString(Inv) : null;
+                        answer["AuthorizationCode"] = code == null ? new Random().Next(100000, 999999).ToString(Inv) : null;
                         if (code != null) answer["paymentNetworkResponseErrorMessage"] = answer["responseMessage"].DeepClone();
                     }
                     return new JsonObject { ["code"] = "SUCCESS", ["error"] = null, ["transactionResponse"] = answer };
@@ -606,9 +606,9 @@ namespace CyviDorServer
             });
         }
 
-        IResult Geocode(string latlng, string key)
+        // Reverse geocoding; the device's geocoder (Xamarin.Essentials) asks without an API key.
+        IResult Geocode(string latlng)
         {
-            if (string.IsNullOrEmpty(key)) return Denied();
             if (!LatLng(latlng, out double lat, out double lng))
                 return Results.Json(new JsonObject { ["status"] = "INVALID_REQUEST", ["results"] = new JsonArray() });
             var results = new JsonArray(seed["places"].AsArray().OrderBy(p => Km(lat, lng, Num(p["lat"]), Num(p["lng"])))
