@@ -10,7 +10,7 @@ namespace cyviDor.Util
         public static bool DirectPay = true;
 
         /// <summary>Pedir a PayU un token de la tarjeta antes del cobro; sin él, el cobro lleva los datos de la tarjeta.</summary>
-        public static bool UseToken = false;
+        public static bool UseToken = true;
 
         // Comandos
         public const string COMMAND = "CREATE_TOKEN";
