@@ -19,15 +19,10 @@ namespace Xamarin.Essentials
         private const double EarthRadiusKm = 6371.0;
         private const double KilometersPerMile = 1.609344;
 
-        public Location()
-        {
-        }
-
         public Location(double latitude, double longitude)
         {
             Latitude = latitude;
             Longitude = longitude;
-            Timestamp = DateTimeOffset.UtcNow;
         }
 
         public double Latitude { get; set; }
@@ -35,8 +30,6 @@ namespace Xamarin.Essentials
         public double Longitude { get; set; }
 
         public double? Altitude { get; set; }
-
-        public DateTimeOffset Timestamp { get; set; }
 
         // Great-circle distance (haversine).
         public static double CalculateDistance(Location locationStart, Location locationEnd, DistanceUnits units)
@@ -75,15 +68,11 @@ namespace Xamarin.Essentials
     {
         public Location Location { get; set; }
 
-        public string CountryCode { get; set; }
-
         public string CountryName { get; set; }
 
         public string FeatureName { get; set; }
 
         public string PostalCode { get; set; }
-
-        public string SubLocality { get; set; }
 
         public string Thoroughfare { get; set; }
 
@@ -139,19 +128,17 @@ namespace Xamarin.Essentials
                 foreach (JsonElement component in components.EnumerateArray())
                 {
                     string longName = Text(component, "long_name");
-                    string shortName = Text(component, "short_name");
                     foreach (JsonElement type in component.GetProperty("types").EnumerateArray())
                     {
                         switch (type.GetString())
                         {
                             case "street_number": placemark.SubThoroughfare = longName; break;
                             case "route": placemark.Thoroughfare = longName; break;
-                            case "sublocality": placemark.SubLocality = longName; break;
                             case "locality": placemark.Locality = longName; break;
                             case "administrative_area_level_1": placemark.AdminArea = longName; break;
                             case "administrative_area_level_2": placemark.SubAdminArea = longName; break;
                             case "postal_code": placemark.PostalCode = longName; break;
-                            case "country": placemark.CountryName = longName; placemark.CountryCode = shortName; break;
+                            case "country": placemark.CountryName = longName; break;
                         }
                     }
                 }
