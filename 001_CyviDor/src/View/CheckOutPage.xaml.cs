@@ -1,6 +1,4 @@
 using System;
-using cyviDor.Api;
-using cyviDor.Api.Interfaces;
 using cyviDor.Model;
 using Stripe;
 using Xamarin.Forms;

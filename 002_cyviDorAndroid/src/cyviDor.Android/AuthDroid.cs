@@ -1,7 +1,7 @@
 using Android.Gms.Extensions;
 using Android.Gms.Tasks;
 using cyviDor.Interfaces;
-using cyviDor.Modelos;
+using cyviDor.Model;
 using Firebase.Auth;
 using System;
 using System.Threading.Tasks;

@@ -1,16 +1,13 @@
 using cyviDor.Controller;
 using cyviDor.Model;
-using cyviDor.Model.Type;
 using cyviDor.Resources;
 using cyviDor.Services;
-using printing;
 using Rg.Plugins.Popup.Extensions;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static cyviDor.Model.Type.PaymentMethods;
 
 namespace cyviDor.View
 {

@@ -1,4 +1,4 @@
-using cyviDor.VIewModel;
+using cyviDor.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -7,9 +7,11 @@ namespace cyviDor.View
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CheckOutPage : ContentPage
     {
-        public CheckOutPage()
+        private void LoadItemTemplates()
         {
-            InitializeComponent();
+            OrderListView.ItemTemplate = CreateCartItemTemplate();
+            TipsCollectionView.ItemTemplate = new DataTemplate(LoadTipTemplate);
+            PaymentsTransferCollectionView.ItemTemplate = new DataTemplate(LoadProductTemplate);
         }
 
         private DataTemplate CreateCartItemTemplate()

@@ -5,8 +5,6 @@ using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using cyviDor.Controller;
-using cyviDor.Controls;
-using cyviDor.Database;
 using cyviDor.Model;
 using cyviDor.Model.Payu;
 using cyviDor.Resources;

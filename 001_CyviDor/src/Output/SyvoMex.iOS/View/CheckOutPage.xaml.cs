@@ -71,12 +71,14 @@ namespace cyviDor.View
         public CheckOutPage()
         {
             InitializeComponent();
+            LoadItemTemplates();
             auth = DependencyService.Get<IAuth>(DependencyFetchTarget.GlobalInstance);
         }
 
         public CheckOutPage(Order order, TaskCompletionSource<Order> tcs = null)
         {
             InitializeComponent();
+            LoadItemTemplates();
             auth = DependencyService.Get<IAuth>(DependencyFetchTarget.GlobalInstance);
             orderItemList = new ObservableCollection<OrderItem>(order.OrderItems);
             OrderListView.ItemsSource = orderItemList;

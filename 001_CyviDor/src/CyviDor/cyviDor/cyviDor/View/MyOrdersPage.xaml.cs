@@ -1,7 +1,7 @@
 using cyviDor.Controller;
 using cyviDor.Model;
 using cyviDor.Resources;
-using cyviDor.Service;
+using cyviDor.Services;
 using cyviDor.Util;
 using System;
 using System.Collections.Generic;
