@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace cyviDor.View
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CheckOutPage : ContentPage
     {
         private void LoadItemTemplates()
