@@ -50,7 +50,7 @@ namespace cyviDor.View
             {
                 if (string.IsNullOrEmpty(this.emailSubject.Text) && string.IsNullOrEmpty(this.emailText.Text))
                 {
-                    await DisplayAlert(Resources.AppResources.MessageInvalid, Resources.AppResources.MessageValidationSubjectEmail, Resources.AppResources.MessageOK);
+                    await DisplayAlert(cyviDor.Resources.AppResources.MessageInvalid, cyviDor.Resources.AppResources.MessageValidationSubjectEmail, cyviDor.Resources.AppResources.MessageOK);
                 }
                 else
                 {
@@ -72,14 +72,14 @@ namespace cyviDor.View
                         SmtpServer.UseDefaultCredentials = false;
                         SmtpServer.Credentials = new NetworkCredential(UtilConstants.EMAIL_COMPANY, UtilConstants.EMAIL_PASSWORD_COMPANY);
                         SmtpServer.Send(mail);
-                        await DisplayAlert(Resources.AppResources.MessageSuccess, Resources.AppResources.MessageConfirmationContacUs, Resources.AppResources.MessageOK);
+                        await DisplayAlert(cyviDor.Resources.AppResources.MessageSuccess, cyviDor.Resources.AppResources.MessageConfirmationContacUs, cyviDor.Resources.AppResources.MessageOK);
 
                         this.emailSubject.Text = "";
                         this.emailText.Text = "";
                     }
                     catch (Exception ex)
                     {
-                        await DisplayAlert(Resources.AppResources.MessageFailed, ex.Message, Resources.AppResources.MessageOK);
+                        await DisplayAlert(cyviDor.Resources.AppResources.MessageFailed, ex.Message, cyviDor.Resources.AppResources.MessageOK);
 
                     }
 
@@ -91,7 +91,7 @@ namespace cyviDor.View
             }
             else
             {
-                await DisplayAlert(Resources.AppResources.MessageInvalid, Resources.AppResources.MessageValidationEmail, Resources.AppResources.MessageOK);
+                await DisplayAlert(cyviDor.Resources.AppResources.MessageInvalid, cyviDor.Resources.AppResources.MessageValidationEmail, cyviDor.Resources.AppResources.MessageOK);
 
             }
             
