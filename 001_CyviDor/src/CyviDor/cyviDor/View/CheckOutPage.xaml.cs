@@ -1,15 +1,16 @@
-using cyviDor.VIewModel;
+using cyviDor.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace cyviDor.View
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CheckOutPage : ContentPage
     {
-        public CheckOutPage()
+        private void LoadItemTemplates()
         {
-            InitializeComponent();
+            OrderListView.ItemTemplate = CreateCartItemTemplate();
+            TipsCollectionView.ItemTemplate = new DataTemplate(LoadTipTemplate);
+            PaymentsTransferCollectionView.ItemTemplate = new DataTemplate(LoadProductTemplate);
         }
 
         private DataTemplate CreateCartItemTemplate()
