@@ -118,6 +118,7 @@ namespace Xamarin.Forms
     }
     public sealed class UriImageSource : ImageSource
     {
+        public static readonly BindableProperty UriProperty = BindableProperty.Create(nameof(Uri), typeof(Uri), typeof(UriImageSource));
         public Uri Uri { get => Get<Uri>(); set => Set(value); }
         public TimeSpan CacheValidity { get => Get(TimeSpan.FromDays(1)); set => Set(value); }
         public bool CachingEnabled { get => Get(true); set => Set(value); }
@@ -166,6 +167,7 @@ namespace Xamarin.Forms
         public LineBreakMode LineBreakMode { get => Get(LineBreakMode.WordWrap); set => Set(value); }
         public int MaxLines { get => Get(-1); set => Set(value); }
         public TextType TextType { get => Get<TextType>(); set => Set(value); }
+        public Thickness Padding { get => Get<Thickness>(); set => Set(value); }
     }
     public enum TextType { Text, Html }
 
@@ -194,6 +196,7 @@ namespace Xamarin.Forms
     }
     public class ImageButton : View
     {
+        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(ImageButton));
         public ImageSource Source { get => Get<ImageSource>(); set => Set(value); }
         public Aspect Aspect { get => Get<Aspect>(); set => Set(value); }
         public Color BorderColor { get => Get(Color.Default); set => Set(value); }

@@ -9,7 +9,11 @@ namespace Xamarin.Forms.Maps
     {
         public Position(double latitude, double longitude) { Latitude = Math.Min(Math.Max(latitude, -90), 90); Longitude = longitude; }
         public double Latitude { get; } public double Longitude { get; }
-        public override string ToString() => $"{Latitude:0.#####},{Longitude:0.#####}";
+        public override string ToString() => string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:0.#####},{1:0.#####}", Latitude, Longitude);
+        public static bool operator ==(Position a, Position b) => a.Latitude == b.Latitude && a.Longitude == b.Longitude;
+        public static bool operator !=(Position a, Position b) => !(a == b);
+        public override bool Equals(object obj) => obj is Position p && p == this;
+        public override int GetHashCode() => Latitude.GetHashCode() ^ Longitude.GetHashCode();
     }
 
     public struct Distance

@@ -56,7 +56,7 @@ namespace Xamarin.Forms.Xaml
                         }
                 }
             if (!index.TryGetValue(callingType.FullName, out var e)) throw new XamlParseException("No embedded XAML for " + callingType.FullName);
-            using (var s = e.asm.GetManifestResourceStream(e.res)) Load(view, XDocument.Load(s));
+            using (var s = e.asm.GetManifestResourceStream(e.res)) Load(view, XDocument.Load(s, LoadOptions.SetLineInfo));
             return view;
         }
         /// <summary>Loads a XAML document into an existing root object (used by InitializeComponent; handy for checks).</summary>
@@ -79,7 +79,7 @@ namespace Xamarin.Forms.Xaml
         public void Root(XElement e)
         {
             Fill(root, e);
-            foreach (var d in deferred) d();
+            foreach (var d in deferred) try { d(); } catch (DeferException) { throw new XamlParseException("x:Reference to a name that does not exist"); }
         }
 
         public static Type Resolve(XNamespace ns, string name, XElement ctx)
@@ -165,7 +165,9 @@ namespace Xamarin.Forms.Xaml
                         continue;
                     }
                     Action set = () => SetAttribute(obj, local, value, e);
-                    try { set(); } catch (DeferException) { deferred.Add(set); }
+                    try { set(); }
+                    catch (DeferException) { deferred.Add(set); }
+                    catch (Exception ex) when (!(ex is XamlParseException)) { throw new XamlParseException($"line {((System.Xml.IXmlLineInfo)a).LineNumber}: {e.Name.LocalName} {local}=\"{value}\": {(ex.InnerException ?? ex).Message}", ex); }
                 }
                 foreach (var c in e.Elements())
                 {
@@ -226,9 +228,9 @@ namespace Xamarin.Forms.Xaml
             var pi = Props.Prop(obj.GetType(), prop) ?? throw new XamlParseException($"{obj.GetType().Name}.{prop} not found");
             var current = pi.GetValue(obj);
             bool collection = current is IList && !(current is ResourceDictionary) && !(typeof(Element).IsAssignableFrom(pi.PropertyType)) && pi.PropertyType != typeof(object) && pi.PropertyType != typeof(IEnumerable);
-            if (current is ResourceDictionary rd && children.Length == 1 && children[0].Name.LocalName == "ResourceDictionary")
+            if (current is ResourceDictionary rd)
             {
-                foreach (var c in children[0].Elements()) AddContent(rd, c);
+                foreach (var c in children.Length == 1 && children[0].Name.LocalName == "ResourceDictionary" ? children[0].Elements() : children) AddContent(rd, c);
                 return;
             }
             if (collection)
@@ -264,6 +266,8 @@ namespace Xamarin.Forms.Xaml
             object v = value;
             if (value.StartsWith("{}")) v = value.Substring(2);
             else if (value.StartsWith("{")) v = Markup(value, e, obj, local);
+            else if (typeof(View).IsAssignableFrom(Props.TypeOf(obj, local) ?? typeof(object)))
+                v = names.TryGetValue(value, out var r) ? r : throw new DeferException();   // reference by name, as XF's ReferenceTypeConverter
             if (v is BindingBase b && obj is BindableObject bo && !typeof(BindingBase).IsAssignableFrom(Props.TypeOf(obj, local) ?? typeof(object)))
                 bo.SetBinding(local, b);
             else Props.Set(obj, local, v);
@@ -285,7 +289,7 @@ namespace Xamarin.Forms.Xaml
             object Val(string v) => v != null && v.StartsWith("{") && !v.StartsWith("{}") && !v.StartsWith("{0") && !char.IsDigit(v.ElementAtOrDefault(1)) ? Markup(v, e, target, prop) : v?.StartsWith("{}") == true ? v.Substring(2) : v;
             int colon = tname.IndexOf(':');
             string prefix = colon > 0 ? tname.Substring(0, colon) : "", local = colon > 0 ? tname.Substring(colon + 1) : tname;
-            var ns = e.GetNamespaceOfPrefix(prefix) ?? (prefix == "" ? e.GetDefaultNamespace() : null);
+            var ns = prefix == "" ? e.GetDefaultNamespace() : e.GetNamespaceOfPrefix(prefix);
             if (ns == X)
             {
                 switch (local)
@@ -349,7 +353,7 @@ namespace Xamarin.Forms.Xaml
                 else if (stack[i] is ResourceDictionary rd && rd.TryGetValue(key, out var v2)) return v2;
                 else if (stack[i] is Application a && a.Resources.TryGetValue(key, out var v3)) return v3;
             if (Application.Current != null && Application.Current.Resources.TryGetValue(key, out var av)) return av;
-            if (required) throw new XamlParseException($"StaticResource not found for key {key}");
+            if (required) Console.Error.WriteLine($"[xaml] {root.GetType().Name}: StaticResource not found for key {key}");
             return null;
         }
 
