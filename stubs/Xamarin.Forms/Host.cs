@@ -242,13 +242,16 @@ namespace Xamarin.Forms
 
         internal static class Rg { internal static Action PopTopAction; internal static void PopTop() => PopTopAction?.Invoke(); }
 
-        class Item { public object el; public object row; public ItemsHost list; }
+        class Item { public object el; public object row; public ItemsHost list; public string text; }
+        [ThreadStatic] static Item rowCtx;
         static Item Find(List<Item> items, string key)
         {
             if (key.StartsWith("#") && int.TryParse(key.Substring(1), out var n) && n >= 0 && n < items.Count) return items[n];
             return items.FirstOrDefault(i => i.el is Element e && e.XName == key)
                 ?? items.FirstOrDefault(i => string.Equals(TextOf(i.el), key, StringComparison.OrdinalIgnoreCase))
+                ?? items.FirstOrDefault(i => i.row != null && i.text != null && i.text.Split('\n').Any(t => string.Equals(t, key, StringComparison.OrdinalIgnoreCase)))
                 ?? items.FirstOrDefault(i => TextOf(i.el)?.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0)
+                ?? items.FirstOrDefault(i => i.row != null && i.text?.IndexOf(key, StringComparison.OrdinalIgnoreCase) >= 0)
                 ?? throw new InvalidOperationException("nothing named or labelled \"" + key + "\" on the screen");
         }
         static string TextOf(object o) => o switch
@@ -331,7 +334,8 @@ namespace Xamarin.Forms
         {
             var id = it == null ? "    " : $"#{items.Count,-3}";
             if (it != null) items.Add(it);
-            var name = (it?.el as Element)?.XName;
+            var name = it?.row == null ? (it?.el as Element)?.XName : null;
+            if (rowCtx != null && it == null && text.StartsWith("Label \"")) rowCtx.text += "\n" + text.Substring(7).TrimEnd('"');
             sb.Append(new string(' ', depth * 2)).Append(id).Append(' ').Append(text);
             if (name != null) sb.Append("  <").Append(name).Append('>');
             sb.AppendLine();
@@ -404,8 +408,10 @@ namespace Xamarin.Forms
                 var cell = ih.Template != null ? ih.Cell(r.item, ih.Template) : null;
                 bool selected = lv != null ? ReferenceEquals(lv.SelectedItem, r.item) : ih is SelectableItemsView sv && (ReferenceEquals(sv.SelectedItem, r.item) || sv.SelectedItems.Contains(r.item));
                 if (ih is CarouselView cv && cv.Position == index) selected = true;
-                Line(sb, items, new Item { el = ih, row = r, list = ih }, d + 1, $"[{index++}]{(selected ? " (selected)" : "")}" + (cell == null ? " " + r.item : ""));
-                if (cell != null) Render(ViewOf(cell), d + 2, sb, items);
+                var rowItem = new Item { el = ih, row = r, list = ih, text = "" };
+                Line(sb, items, rowItem, d + 1, $"[{index++}]{(selected ? " (selected)" : "")}" + (cell == null ? " " + r.item : ""));
+                var outer = rowCtx; rowCtx = rowItem;
+                try { if (cell != null) Render(ViewOf(cell), d + 2, sb, items); } finally { rowCtx = outer; }
                 if (cell is Cell c) foreach (var m in c.ContextActions) Line(sb, items, new Item { el = m }, d + 2, $"menu \"{m.Text}\"");
             }
             RenderHeader(ih.Footer, d + 1, sb, items);
