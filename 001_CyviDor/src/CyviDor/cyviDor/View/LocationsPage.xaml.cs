@@ -94,7 +94,7 @@ namespace cyviDor.View
             {
                 Console.WriteLine("Access denied :: " + fneEx.Message);
             }
-            IList<Model.Location> list = new List<Model.Location>();
+            List<Model.Location> list = new List<Model.Location>();
             foreach (Model.Location item in config.Client.Locations)
             {
                 if (locationUser != null)
