@@ -443,6 +443,8 @@ namespace Xamarin.Forms.Platform.Android
         protected void LoadApplication(Application application) => Show(application);
         internal static void Show(Application application)
         {
+            Host.popups.Clear();
+            lock (Host.alerts) Host.alerts.Clear();
             Application.Current = application;
             application.SendStart();
             application.MainPage?.SendAppearing();
