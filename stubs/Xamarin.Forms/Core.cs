@@ -540,7 +540,8 @@ namespace Xamarin.Forms
             {
                 var old = MainPage;
                 if (old == value) return;
-                if (started) Host.Hide(old);
+                if (started) Host.Hide(modals.Count > 0 ? modals.Last() : old);
+                modals.Clear(); // a new main page takes the whole window, modals shown over the old one included
                 Set(value);
                 if (started) { value.SendAppearing(); Host.Changed(); }
             }

@@ -39,7 +39,8 @@ namespace CyviDorServer
             if (cert == null || cert.NotAfter < DateTime.Now.AddDays(1))
             {
                 using RSA rsa = RSA.Create(2048);
-                var req = new CertificateRequest("CN=localhost", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                // A name of its own: trust anchors are looked up by subject, and other "CN=localhost" certificates in the store hide it.
+                var req = new CertificateRequest("CN=localhost, OU=CyviDor SMTP " + Guid.NewGuid().ToString("N"), rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
                 var san = new SubjectAlternativeNameBuilder();
                 san.AddDnsName("localhost");
                 san.AddIpAddress(IPAddress.Loopback);
