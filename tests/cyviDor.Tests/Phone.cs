@@ -20,8 +20,8 @@ namespace cyviDor.Tests
         static void EnsureServer()
         {
             if (server != null) return;
-            var root = Path.Combine(Path.GetTempPath(), "cyvidor-tests-" + Guid.NewGuid().ToString("N"));
-            Mailbox = Path.Combine(root, "mailbox");
+            // The SMTP certificate stays in the mailbox's parent folder, trusted once for every run.
+            Mailbox = Path.Combine(Path.GetTempPath(), "cyvidor-tests", "mailbox-" + Guid.NewGuid().ToString("N"));
             try { server = StubServer.StartAsync("http://localhost:0", 587, Mailbox).GetAwaiter().GetResult(); }
             catch (System.Net.Sockets.SocketException) { server = StubServer.StartAsync("http://localhost:0", 0, Mailbox).GetAwaiter().GetResult(); }
             Environment.SetEnvironmentVariable("CYVIDOR_BACKEND_URL", server.Url + "/api/");
