@@ -344,7 +344,8 @@ namespace Xamarin.Forms
         public IReadOnlyList<Page> ModalStack => Application.Current.modals.ToList();
         public Task PushAsync(Page p) => Host.OnUi(() => Nav.PushAsync(p));
         public Task PushAsync(Page p, bool animated) => PushAsync(p);
-        public Task<Page> PopAsync() => Host.OnUi(() => Nav.PopAsync());
+        // A page already taken off its stack pops nothing (as Xamarin's proxy with no inner navigation).
+        public Task<Page> PopAsync() => Host.OnUi(() => page.Parent == null && page != Application.Current?.MainPage ? Task.FromResult<Page>(null) : Nav.PopAsync());
         public Task<Page> PopAsync(bool animated) => PopAsync();
         public Task PopToRootAsync() => Host.OnUi(() => Nav.PopToRootAsync());
         public Task PopToRootAsync(bool animated) => PopToRootAsync();

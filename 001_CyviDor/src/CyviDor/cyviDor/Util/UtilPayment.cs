@@ -111,7 +111,7 @@ namespace cyviDor
 
         private static string getTypeCard(String CCNumber)
         {
-            if (CCNumber != null && Regex.IsMatch(CCNumber, "^5[1-5][0-9]{5,}|222[1-9][0-9]{3,}|22[3-9][0-9]{4,}|2[3-6][0-9]{5,}|27[01][0-9]{4,}|2720[0-9]{3,}$"))
+            if (CCNumber != null && Regex.IsMatch(CCNumber, "^(5[1-5][0-9]{5,}|222[1-9][0-9]{3,}|22[3-9][0-9]{4,}|2[3-6][0-9]{5,}|27[01][0-9]{4,}|2720[0-9]{3,})$"))
                 return UtilConstantsPayu.MASTERCARD;
 
             if (CCNumber != null && Regex.IsMatch(CCNumber, "^4[0-9]{12}(?:[0-9]{3})?$"))
