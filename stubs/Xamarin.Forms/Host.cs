@@ -451,7 +451,9 @@ namespace Xamarin.Forms.Platform.Android
         }
         /// <summary>Creates the activity on the UI thread and calls its OnCreate (as Android does when the app is launched).</summary>
         public static void Launch<TActivity>() where TActivity : FormsAppCompatActivity, new() =>
-            TextScreen.Start(() => { FormsAppCompatActivity a = new TActivity(); a.OnCreate(null); });
+            TextScreen.Start(() => { Thread.CurrentThread.CurrentUICulture = DeviceLanguage(); FormsAppCompatActivity a = new TActivity(); a.OnCreate(null); });
+        /// <summary>The phone's language at each launch (a new process): the machine's, or English when the machine has none (a phone always has one).</summary>
+        static CultureInfo DeviceLanguage() => CultureInfo.InstalledUICulture.Name == "" ? new CultureInfo("en-US") : CultureInfo.InstalledUICulture;
         /// <summary>Launch, then let a person use the text screen on the console until "quit".</summary>
         public static void Run<TActivity>() where TActivity : FormsAppCompatActivity, new()
         {
