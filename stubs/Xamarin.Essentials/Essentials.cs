@@ -25,16 +25,25 @@ namespace Xamarin.Essentials
     // A small key/value file in the app's data folder (CYVIDOR_DATA, default $HOME/.cyvidor).
     internal class KeyValueFile
     {
-        private readonly string path;
+        private readonly string name;
 
         public KeyValueFile(string name)
         {
-            string folder = Environment.GetEnvironmentVariable("CYVIDOR_DATA");
-            if (string.IsNullOrEmpty(folder))
+            this.name = name;
+        }
+
+        // The data folder is read at each use: a new phone (a new CYVIDOR_DATA) has its own storage.
+        private string path
+        {
+            get
             {
-                folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".cyvidor");
+                string folder = Environment.GetEnvironmentVariable("CYVIDOR_DATA");
+                if (string.IsNullOrEmpty(folder))
+                {
+                    folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".cyvidor");
+                }
+                return Path.Combine(folder, name);
             }
-            path = Path.Combine(folder, name);
         }
 
         public string Get(string key)
