@@ -547,10 +547,18 @@ namespace Xamarin.Forms
     {
         public SelectionMode SelectionMode { get => Get<SelectionMode>(); set => Set(value); }
         public object SelectedItem { get => Get<object>(); set => Set(value); }
-        public IList<object> SelectedItems { get => Get<IList<object>>() ?? (SelectedItems = new List<object>()); set => Set(value); }
+        public IList<object> SelectedItems { get => Get<IList<object>>() ?? (SelectedItems = new SelectionList(this)); set => Set(value); }
         public ICommand SelectionChangedCommand { get => Get<ICommand>(); set => Set(value); }
         public object SelectionChangedCommandParameter { get => Get<object>(); set => Set(value); }
         public event EventHandler<SelectionChangedEventArgs> SelectionChanged;
+        // As Forms' SelectionList: adding to or removing from SelectedItems raises SelectionChanged.
+        class SelectionList : System.Collections.ObjectModel.Collection<object>
+        {
+            readonly SelectableItemsView owner;
+            public SelectionList(SelectableItemsView owner) { this.owner = owner; }
+            protected override void InsertItem(int index, object item) { var prev = this.ToList(); base.InsertItem(index, item); owner.Changed(prev, this.ToList()); }
+            protected override void RemoveItem(int index) { var prev = this.ToList(); base.RemoveItem(index); owner.Changed(prev, this.ToList()); }
+        }
         internal override void OnStored(string name, object old, object value)
         {
             base.OnStored(name, old, value);
@@ -569,7 +577,7 @@ namespace Xamarin.Forms
             {
                 var prev = SelectedItems.ToList();
                 if (SelectedItems.Contains(item)) SelectedItems.Remove(item); else SelectedItems.Add(item);
-                Changed(prev, SelectedItems.ToList());
+                if (!(SelectedItems is SelectionList)) Changed(prev, SelectedItems.ToList());
             }
         }
     }

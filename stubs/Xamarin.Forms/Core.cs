@@ -232,7 +232,7 @@ namespace Xamarin.Forms
                     string name = t.StartsWith("[") ? "Item" : t;
                     PropertyChangedEventHandler h = (s, e) =>
                     {
-                        if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == name || e.PropertyName.StartsWith("Item[")) Host.Post(Apply);
+                        if (string.IsNullOrEmpty(e.PropertyName) || e.PropertyName == name || e.PropertyName.StartsWith("Item[")) { if (Host.OnUiThread) Apply(); else Host.Post(Apply); } // as Forms: at once on the UI thread
                     };
                     npc.PropertyChanged += h;
                     unsubscribe.Add(() => npc.PropertyChanged -= h);

@@ -196,7 +196,6 @@ namespace Xamarin.Forms
                         iv.Focus();
                         iv.Text = text;
                         if (iv is Entry en) en.SendCompleted(); else if (iv is Editor ed) ed.SendCompleted();
-                        iv.Unfocus();
                         return null;
                     }
                 case "pick":
@@ -427,7 +426,9 @@ namespace Xamarin.Forms
     public static class Forms
     {
         public static bool IsInitialized { get; private set; }
-        public static void Init(Platform.Android.FormsAppCompatActivity activity, Android.OS.Bundle bundle) { IsInitialized = true; }
+        public static void Init(Platform.Android.FormsAppCompatActivity activity, Android.OS.Bundle bundle) { IsInitialized = true; DeviceFormat(); }
+        /// <summary>The phone's regional format (money, numbers): the machine's, or en-US when the machine has none (a phone always has one).</summary>
+        static void DeviceFormat() { if (CultureInfo.CurrentCulture.Name == "") CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = new CultureInfo("en-US"); }
         public static void Init(Android.App.Activity activity, Android.OS.Bundle bundle) { IsInitialized = true; }
         public static void SetFlags(params string[] flags) { }
     }

@@ -44,8 +44,9 @@ namespace Xamarin.Forms
         public IList<Behavior> Behaviors { get; } = new List<Behavior>();
         public event EventHandler<FocusEventArgs> Focused;
         public event EventHandler<FocusEventArgs> Unfocused;
-        public bool Focus() { if (!IsFocused) { IsFocused = true; Focused?.Invoke(this, new FocusEventArgs(this, true)); } return true; }
-        public void Unfocus() { if (IsFocused) { IsFocused = false; Unfocused?.Invoke(this, new FocusEventArgs(this, false)); } }
+        static VisualElement focused; // one element has the focus at a time, as on a phone: focusing one unfocuses the other
+        public bool Focus() { if (!IsFocused) { var old = focused; focused = this; old?.Unfocus(); IsFocused = true; Focused?.Invoke(this, new FocusEventArgs(this, true)); } return true; }
+        public void Unfocus() { if (IsFocused) { if (focused == this) focused = null; IsFocused = false; Unfocused?.Invoke(this, new FocusEventArgs(this, false)); } }
         public Task<bool> FadeTo(double opacity, uint length = 250, Easing easing = null) { Opacity = opacity; return Task.FromResult(true); }
     }
     public class Behavior : BindableObject { }

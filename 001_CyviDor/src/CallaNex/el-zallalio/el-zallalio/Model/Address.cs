@@ -4,6 +4,11 @@ namespace cyviDor.Model
 {
     public class Address
     {
+        public Address()
+        {
+            Placemark = new Placemark();
+        }
+
         [JsonProperty("tag")]
         public string Tag { get; set; }
 

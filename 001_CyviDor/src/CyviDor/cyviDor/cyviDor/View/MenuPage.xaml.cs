@@ -150,7 +150,7 @@ namespace cyviDor.View
             
             foreach(string cat in catList)
             {
-                var categoryMenu = new CategoryMenu(cat, false);
+                var categoryMenu = new CategoryMenu(cat, true);
                 foreach (Menu i in menu.FindAll(item => item.Category == cat).OrderBy(item => item.Order))
                 {
                     categoryMenu.Add(i);
@@ -417,7 +417,7 @@ namespace cyviDor.View
 
         public void HeaderSelectedCommand(object sender, EventArgs e)
         {
-            int index = CategoryList.IndexOf((CategoryMenu)((ImageButton)sender).CommandParameter);
+            int index = ((ObservableCollection<CategoryMenu>)MenuListView.ItemsSource).IndexOf((CategoryMenu)((ImageButton)sender).CommandParameter);
             CategoryListAll[index].Expanded = !CategoryListAll[index].Expanded;
             updateList();
         }
