@@ -611,12 +611,14 @@ namespace CyviDorServer
         {
             if (!LatLng(latlng, out double lat, out double lng))
                 return Results.Json(new JsonObject { ["status"] = "INVALID_REQUEST", ["results"] = new JsonArray() });
-            var results = new JsonArray(seed["places"].AsArray().OrderBy(p => Km(lat, lng, Num(p["lat"]), Num(p["lng"])))
+            // The places the stand-in knows place points near them (25 km); farther away (sea, other cities) nothing is found.
+            var results = new JsonArray(seed["places"].AsArray().Where(p => Km(lat, lng, Num(p["lat"]), Num(p["lng"])) <= 25)
+                .OrderBy(p => Km(lat, lng, Num(p["lat"]), Num(p["lng"])))
                 .Select(p => (JsonNode)new JsonObject
                 {
                     ["formatted_address"] = Formatted(p), ["address_components"] = Components(p), ["geometry"] = Geometry(p), ["place_id"] = Str(p["placeId"]),
                 }).ToArray());
-            return Results.Json(new JsonObject { ["status"] = "OK", ["results"] = results });
+            return Results.Json(new JsonObject { ["status"] = results.Count > 0 ? "OK" : "ZERO_RESULTS", ["results"] = results });
         }
     }
 }
