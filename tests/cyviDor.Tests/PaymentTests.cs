@@ -132,7 +132,7 @@ namespace cyviDor.Tests
             D("type EPromoCode WELCOME5");
             D("tap ButtonCoupon");
             Alert("5.00 off", "OK");
-            SeeLine("lblDiscount", "(¤5.00)");
+            SeeLine("lblDiscount", "-$5.00");
             SeeLine("lblTotal", "4.32");
             Assert.Contains("Remove coupon", Line("ButtonCoupon"));
             D("tap ButtonCoupon");
@@ -150,7 +150,7 @@ namespace cyviDor.Tests
             D("tap RBRedeemPointsValue1");
             Alert("Use 200 points", "Cancel");
             SeeLine("RBRedeemPointsValue4", "(o)");
-            SeeLine("lblDiscount", "¤0.00");
+            SeeLine("lblDiscount", "$0.00");
             D("tap RBRedeemPointsValue2");
             Alert("Use 500 points", "Continue");
             SeeLine("lblTotal", "4.32");
