@@ -53,11 +53,15 @@ namespace cyviDor.Tests
         // Lemonades ($3 each) into the cart, then the checkout page loaded.
         static void Checkout(int lemonades)
         {
+            var menu = Page<MenuPage>();
+            var shown = TextScreen.OnUi(() => menu.configClient);
             D("tap Lemonade");
             See("Button_AddToCart");
             for (int i = 1; i < lemonades; i++) D("tap BtnPlus");
             D("tap Button_AddToCart");
             See("Cart (1)");
+            // the menu's appearing has ended (it re-prices the cart's lines then)
+            Assert.True(TextScreen.WaitUntil(() => menu.configClient != shown, TimeSpan.FromSeconds(15)));
             D("tap ToolbarItem_Checkout");
             Page<CheckOutPage>();
             Assert.True(TextScreen.WaitUntil(() => Line("Button_CheckOut").Contains("Place order") && !Line("Button_CheckOut").Contains("disabled"),
