@@ -180,12 +180,7 @@ namespace cyviDor.Tests
 
             // the existing backend user is signed in the next time (its name, not the device account's)
             user["firstName"] = "Georgina";
-            using (var http = new HttpClient())
-            {
-                http.DefaultRequestHeaders.Add("Authorization", "Bearer test");
-                var body = new JObject { ["user"] = user }.ToString();
-                http.PostAsync(Backend + "user", new StringContent(body, System.Text.Encoding.UTF8, "application/json")).GetAwaiter().GetResult().EnsureSuccessStatusCode();
-            }
+            OrderingTests.Api("POST", "user", new JObject { ["user"] = user }.ToString());
             Do("tap Sign out");
             Welcome();
             Do("tap " + button);

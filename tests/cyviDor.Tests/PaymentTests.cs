@@ -34,7 +34,7 @@ namespace cyviDor.Tests
         static void SeeLine(string name, string text) =>
             Assert.True(TextScreen.WaitUntil(() => Line(name).Contains(text), TimeSpan.FromSeconds(15)), name + " never showed \"" + text + "\":\n" + TextScreen.Show());
 
-        static string NewEmail() => "pay" + Guid.NewGuid().ToString("N").Substring(0, 10) + "@test.example";
+        static string NewEmail() => AccountTests.NewEmail("pay");
 
         // A guest on a new phone, ordering from the given location.
         static void GuestAt(string location)
@@ -109,14 +109,9 @@ namespace cyviDor.Tests
             return email;
         }
 
-        static JToken Backend(string path)
-        {
-            using var client = new HttpClient();
-            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", "test");
-            return JToken.Parse(client.GetStringAsync(Phone.Backend + path).GetAwaiter().GetResult());
-        }
+        static JToken Backend(string path) => OrderingTests.Api("GET", path);
 
-        static JArray Orders(string email) => (JArray)Backend("order/user/" + email);
+        static JArray Orders(string email) => OrderingTests.Orders(email);
 
         static int BrowserVisits() { lock (DeviceActions.Log) return DeviceActions.Log.Count(l => l.StartsWith("browser ")); }
 
