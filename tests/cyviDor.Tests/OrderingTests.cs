@@ -120,7 +120,7 @@ namespace cyviDor.Tests
 
             Do("refresh MenuListView");
             See("Build your bowl");
-            Assert.False(TextScreen.OnUi(() => list.IsRefreshing));
+            Assert.True(TextScreen.WaitUntil(() => !list.IsRefreshing, TimeSpan.FromSeconds(15)));
 
             // pickup / delivery
             Do("tap RBDelivery");

@@ -41,7 +41,7 @@ namespace cyviDor.Tests
             Do("type user " + email);
             Do("type password secret12");
             Do("tap BtnLogin");
-            See("MenuItemsListView");
+            See("Label \"Wait list\"");
             Do("tap Wait list");
             Page<TabWaitList>();
             return See("Choose a location");
