@@ -543,7 +543,8 @@ namespace Xamarin.Forms
                 if (started) Host.Hide(modals.Count > 0 ? modals.Last() : old);
                 modals.Clear(); // a new main page takes the whole window, modals shown over the old one included
                 Set(value);
-                if (started) { value.SendAppearing(); Host.Changed(); }
+                // as on a phone, the new page appears once the code that set it has run on
+                if (started) { Host.Post(() => { if (MainPage == value) value.SendAppearing(); }); Host.Changed(); }
             }
         }
         public Task SavePropertiesAsync() => Task.CompletedTask;
