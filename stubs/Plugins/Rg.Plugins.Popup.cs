@@ -37,11 +37,7 @@ namespace Rg.Plugins.Popup.Pages
     public class PopupPage : ContentPage
     {
         public IPopupAnimation Animation { get; set; } = new ScaleAnimation();
-        public bool HasSystemPadding { get; set; } = true;
         public bool CloseWhenBackgroundIsClicked { get; set; } = true;
-        public bool BackgroundInputTransparent { get; set; }
-        public bool HasKeyboardOffset { get; set; } = true;
-        public event EventHandler BackgroundClicked;
         protected virtual bool OnBackgroundClicked() => CloseWhenBackgroundIsClicked;
         internal void Laid() => LayoutChildren(0, 0, 360, 640);
     }
@@ -54,7 +50,6 @@ namespace Rg.Plugins.Popup.Contracts
         IReadOnlyList<PopupPage> PopupStack { get; }
         Task PushAsync(PopupPage page, bool animate = true);
         Task PopAsync(bool animate = true);
-        Task PopAllAsync(bool animate = true);
         Task RemovePageAsync(PopupPage page, bool animate = true);
     }
 }
@@ -68,7 +63,6 @@ namespace Rg.Plugins.Popup.Services
         public static IReadOnlyList<PopupPage> PopupStack => instance.PopupStack;
         public static Task PushAsync(PopupPage page, bool animate = true) => instance.PushAsync(page, animate);
         public static Task PopAsync(bool animate = true) => instance.PopAsync(animate);
-        public static Task PopAllAsync(bool animate = true) => instance.PopAllAsync(animate);
 
         class Impl : Contracts.IPopupNavigation
         {
@@ -87,11 +81,6 @@ namespace Rg.Plugins.Popup.Services
                 if (Host.popups.Count == 0) throw new InvalidOperationException("No Page in PopupStack");
                 return RemovePageAsync((PopupPage)Host.popups.Last(), animate);
             });
-            public Task PopAllAsync(bool animate = true) => Host.OnUi(() =>
-            {
-                foreach (var p in Host.popups.ToList()) RemovePageAsync((PopupPage)p, animate);
-                return Task.CompletedTask;
-            });
             public Task RemovePageAsync(PopupPage page, bool animate = true) => Host.OnUi(() =>
             {
                 if (!Host.popups.Remove(page)) return Task.CompletedTask;
@@ -107,9 +96,5 @@ namespace Rg.Plugins.Popup.Extensions
 {
     public static class NavigationExtension
     {
-        public static Task PushPopupAsync(this INavigation sender, PopupPage page, bool animate = true) => Services.PopupNavigation.Instance.PushAsync(page, animate);
-        public static Task PopPopupAsync(this INavigation sender, bool animate = true) => Services.PopupNavigation.Instance.PopAsync(animate);
-        public static Task PopAllPopupAsync(this INavigation sender, bool animate = true) => Services.PopupNavigation.Instance.PopAllAsync(animate);
-        public static Task RemovePopupPageAsync(this INavigation sender, PopupPage page, bool animate = true) => Services.PopupNavigation.Instance.RemovePageAsync(page, animate);
     }
 }

@@ -6,7 +6,6 @@ namespace Android.OS
     public class Bundle
     {
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
-        public void PutString(string key, string value) => values[key] = value;
         public string GetString(string key) => values.TryGetValue(key, out var v) ? v as string : null;
         public bool ContainsKey(string key) => values.ContainsKey(key);
     }
@@ -20,8 +19,6 @@ namespace Android.App
         protected virtual void OnResume() { }
         protected virtual void OnPause() { }
         protected virtual void OnDestroy() { }
-        public virtual void Finish() { }
         public virtual void OnBackPressed() { }
-        public bool IsFinishing { get; protected set; }
     }
 }

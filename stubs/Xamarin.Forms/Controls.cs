@@ -80,9 +80,6 @@ namespace Xamarin.Forms
     public enum SeparatorVisibility { Default, None }
     public enum ListViewSelectionMode { None, Single }
     public enum SelectionMode { None, Single, Multiple }
-    public enum ListViewCachingStrategy { RetainElement, RecycleElement, RecycleElementAndDataTemplate }
-    public enum ItemSizingStrategy { MeasureAllItems, MeasureFirstItem }
-    public enum IndicatorShape { Circle, Square }
 
     public class Keyboard
     {
@@ -107,7 +104,6 @@ namespace Xamarin.Forms
         public static implicit operator ImageSource(string source) =>
             Uri.TryCreate(source, UriKind.Absolute, out var u) && u.Scheme.StartsWith("http") ? FromUri(u) : FromFile(source);
         public static implicit operator ImageSource(Uri uri) => FromUri(uri);
-        public bool IsEmpty => ToString() == "";
     }
     public sealed class FileImageSource : ImageSource
     {
@@ -159,17 +155,14 @@ namespace Xamarin.Forms
         public FormattedString FormattedText { get => Get<FormattedString>(); set => Set(value); }
         public Color TextColor { get => Get(Color.Default); set => Set(value); }
         public double FontSize { get => Get(14.0); set => Set(value); }
-        public string FontFamily { get => Get<string>(); set => Set(value); }
         public FontAttributes FontAttributes { get => Get<FontAttributes>(); set => Set(value); }
         public TextDecorations TextDecorations { get => Get<TextDecorations>(); set => Set(value); }
         public TextAlignment HorizontalTextAlignment { get => Get<TextAlignment>(); set => Set(value); }
         public TextAlignment VerticalTextAlignment { get => Get<TextAlignment>(); set => Set(value); }
         public LineBreakMode LineBreakMode { get => Get(LineBreakMode.WordWrap); set => Set(value); }
         public int MaxLines { get => Get(-1); set => Set(value); }
-        public TextType TextType { get => Get<TextType>(); set => Set(value); }
         public Thickness Padding { get => Get<Thickness>(); set => Set(value); }
     }
-    public enum TextType { Text, Html }
 
     public class Button : View
     {
@@ -215,7 +208,6 @@ namespace Xamarin.Forms
     {
         public ImageSource Source { get => Get<ImageSource>(); set => Set(value); }
         public Aspect Aspect { get => Get<Aspect>(); set => Set(value); }
-        public bool IsOpaque { get => Get<bool>(); set => Set(value); }
     }
     public class BoxView : View
     {
@@ -231,7 +223,6 @@ namespace Xamarin.Forms
     {
         public double Progress { get => Get(0.0); set => Set(value); }
         public Color ProgressColor { get => Get(Color.Default); set => Set(value); }
-        public Task<bool> ProgressTo(double value, uint length, Easing easing) { Progress = value; return Task.FromResult(true); }
     }
 
     public class TextChangedEventArgs : EventArgs
@@ -251,8 +242,6 @@ namespace Xamarin.Forms
         public Keyboard Keyboard { get => Get(Keyboard.Default); set => Set(value); }
         public bool IsReadOnly { get => Get<bool>(); set => Set(value); }
         public int MaxLength { get => Get(int.MaxValue); set => Set(value); }
-        public bool IsSpellCheckEnabled { get => Get(true); set => Set(value); }
-        public bool IsTextPredictionEnabled { get => Get(true); set => Set(value); }
         public TextTransform TextTransform { get => Get<TextTransform>(); set => Set(value); }
         public event EventHandler<TextChangedEventArgs> TextChanged;
         internal override void OnStored(string name, object old, object value)
@@ -267,7 +256,6 @@ namespace Xamarin.Forms
         public TextAlignment VerticalTextAlignment { get => Get<TextAlignment>(); set => Set(value); }
         public ReturnType ReturnType { get => Get<ReturnType>(); set => Set(value); }
         public ICommand ReturnCommand { get => Get<ICommand>(); set => Set(value); }
-        public bool ClearButtonVisibility { get => Get<bool>(); set => Set(value); }
         public event EventHandler Completed;
         public void SendCompleted() { if (ReturnCommand?.CanExecute(null) == true) ReturnCommand.Execute(null); Completed?.Invoke(this, EventArgs.Empty); }
     }
@@ -292,8 +280,6 @@ namespace Xamarin.Forms
     public class Switch : View
     {
         public bool IsToggled { get => Get<bool>(); set => Set(value); }
-        public Color OnColor { get => Get(Color.Default); set => Set(value); }
-        public Color ThumbColor { get => Get(Color.Default); set => Set(value); }
         public event EventHandler<ToggledEventArgs> Toggled;
         internal override void OnStored(string name, object old, object value) { if (name == nameof(IsToggled)) Toggled?.Invoke(this, new ToggledEventArgs((bool)value)); }
     }
@@ -333,7 +319,6 @@ namespace Xamarin.Forms
     {
         public Picker() { }
         public string Title { get => Get<string>(); set => Set(value); }
-        public Color TitleColor { get => Get(Color.Default); set => Set(value); }
         public Color TextColor { get => Get(Color.Default); set => Set(value); }
         public double FontSize { get => Get(14.0); set => Set(value); }
         public IList<string> Items { get; } = new List<string>();
@@ -410,7 +395,6 @@ namespace Xamarin.Forms
         public string Text { get => Get<string>(); set => Set(value); }
         public string Detail { get => Get<string>(); set => Set(value); }
         public Color TextColor { get => Get(Color.Default); set => Set(value); }
-        public Color DetailColor { get => Get(Color.Default); set => Set(value); }
     }
     public class ImageCell : TextCell { public ImageSource ImageSource { get => Get<ImageSource>(); set => Set(value); } }
 
@@ -470,7 +454,6 @@ namespace Xamarin.Forms
     public class ListView : ItemsHost
     {
         public ListView() { }
-        public ListView(ListViewCachingStrategy cachingStrategy) { }
         public DataTemplate ItemTemplate { get => Get<DataTemplate>(); set => Set(value); }
         public DataTemplate GroupHeaderTemplate { get => Get<DataTemplate>(); set => Set(value); }
         public DataTemplate HeaderTemplate { get => Get<DataTemplate>(); set => Set(value); }
@@ -486,7 +469,6 @@ namespace Xamarin.Forms
         public ICommand RefreshCommand { get => Get<ICommand>(); set => Set(value); }
         public object SelectedItem { get => Get<object>(); set => Set(value); }
         public ListViewSelectionMode SelectionMode { get => Get(ListViewSelectionMode.Single); set => Set(value); }
-        public ListViewCachingStrategy CachingStrategy { get; set; }
         public event EventHandler<ItemTappedEventArgs> ItemTapped;
         public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
         public event EventHandler Refreshing;
@@ -498,8 +480,6 @@ namespace Xamarin.Forms
             base.OnStored(name, old, value);
             if (name == nameof(SelectedItem)) ItemSelected?.Invoke(this, new SelectedItemChangedEventArgs(value, value == null ? -1 : Items.IndexOf(value)));
         }
-        public void BeginRefresh() { IsRefreshing = true; SendRefreshing(); }
-        public void EndRefresh() => IsRefreshing = false;
         internal void SendRefreshing()
         {
             IsRefreshing = true;
@@ -525,18 +505,13 @@ namespace Xamarin.Forms
     public class LinearItemsLayout : ItemsLayout
     {
         public static readonly LinearItemsLayout Vertical = new LinearItemsLayout(), Horizontal = new LinearItemsLayout();
-        public double ItemSpacing { get; set; }
     }
     public class GridItemsLayout : ItemsLayout { public int Span { get; set; } }
 
     public class ItemsView : ItemsHost
     {
         public DataTemplate ItemTemplate { get => Get<DataTemplate>(); set => Set(value); }
-        public object EmptyView { get => Get<object>(); set => Set(value); }
         public DataTemplate HeaderTemplate { get => Get<DataTemplate>(); set => Set(value); }
-        public DataTemplate FooterTemplate { get => Get<DataTemplate>(); set => Set(value); }
-        public ItemSizingStrategy ItemSizingStrategy { get => Get<ItemSizingStrategy>(); set => Set(value); }
-        public int RemainingItemsThreshold { get => Get(-1); set => Set(value); }
         internal override DataTemplate Template => ItemTemplate;
         internal override DataTemplate GroupTemplate => null;
         internal override bool Grouped => false;
@@ -585,7 +560,6 @@ namespace Xamarin.Forms
     {
         public bool IsGrouped { get => Get<bool>(); set => Set(value); }
         public DataTemplate GroupHeaderTemplate { get => Get<DataTemplate>(); set => Set(value); }
-        public DataTemplate GroupFooterTemplate { get => Get<DataTemplate>(); set => Set(value); }
         internal override DataTemplate GroupTemplate => GroupHeaderTemplate;
         internal override bool Grouped => IsGrouped;
     }
@@ -596,9 +570,6 @@ namespace Xamarin.Forms
     {
         public int Position { get => Get<int>(); set => Set(value); }
         public object CurrentItem { get => Get<object>(); set => Set(value); }
-        public bool Loop { get => Get(true); set => Set(value); }
-        public bool IsSwipeEnabled { get => Get(true); set => Set(value); }
-        public Thickness PeekAreaInsets { get => Get<Thickness>(); set => Set(value); }
         public IndicatorView IndicatorView { get => Get<IndicatorView>(); set => Set(value); }
         public object ItemsLayout { get => Get<object>(); set => Set(value); }
         public event EventHandler<CurrentItemChangedEventArgs> CurrentItemChanged;
@@ -618,7 +589,6 @@ namespace Xamarin.Forms
         public Color IndicatorColor { get => Get(Color.Default); set => Set(value); }
         public Color SelectedIndicatorColor { get => Get(Color.Default); set => Set(value); }
         public double IndicatorSize { get => Get(6.0); set => Set(value); }
-        public IndicatorShape IndicatorsShape { get => Get<IndicatorShape>(); set => Set(value); }
         public int Count { get => Get<int>(); set => Set(value); }
         public int Position { get => Get<int>(); set => Set(value); }
     }

@@ -40,8 +40,6 @@ namespace Xamarin.Forms
             lock (all) all[declaringType.FullName + "." + propertyName] = p;
             return p;
         }
-        public static BindableProperty CreateAttached(string propertyName, Type returnType, Type declaringType, object defaultValue = null,
-            BindingMode defaultBindingMode = BindingMode.OneWay) => Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode);
         internal static BindableProperty Find(Type t, string name)
         {
             lock (all)
@@ -106,9 +104,7 @@ namespace Xamarin.Forms
         public object GetValue(BindableProperty property) =>
             values.TryGetValue(property.PropertyName, out var v) ? v : property.DefaultValue;
         public void SetValue(BindableProperty property, object value) => Store(property.PropertyName, Conv.To(value, property.ReturnType));
-        public void ClearValue(BindableProperty property) => values.Remove(property.PropertyName);
         public void SetBinding(BindableProperty targetProperty, BindingBase binding) => SetBinding(targetProperty.PropertyName, binding);
-        public void RemoveBinding(BindableProperty property) => bindings.Remove(property.PropertyName);
         internal void SetBinding(string key, BindingBase binding)
         {
             if (bindings.TryGetValue(key, out var old)) old.Detach();
@@ -116,13 +112,11 @@ namespace Xamarin.Forms
             bindings[key] = e;
             e.Apply();
         }
-        public static void SetInheritedBindingContext(BindableObject bindable, object value) { if (!bindable.contextSet) bindable.SetContext(value, false); }
         public Dispatcher Dispatcher { get; } = new Dispatcher();
     }
 
     public class Dispatcher
     {
-        public bool IsInvokeRequired => !Host.OnUiThread;
         public void BeginInvokeOnMainThread(Action action) => Device.BeginInvokeOnMainThread(action);
     }
 
@@ -398,7 +392,6 @@ namespace Xamarin.Forms
     {
         public BindableProperty Property { get; set; }
         public object Value { get; set; }
-        public string TargetName { get; set; }
     }
 
     public abstract class TriggerBase : BindableObject
@@ -433,7 +426,6 @@ namespace Xamarin.Forms
         public static void SetVisualStateGroups(VisualElement visualElement, VisualStateGroupList value) => visualElement.values["VisualStateManager.VisualStateGroups"] = value;
         public static VisualStateGroupList GetVisualStateGroups(VisualElement visualElement) =>
             visualElement.values.TryGetValue("VisualStateManager.VisualStateGroups", out var v) ? (VisualStateGroupList)v : null;
-        public static bool GoToState(VisualElement visualElement, string name) => true;
     }
 
     public class Command : ICommand
@@ -445,7 +437,6 @@ namespace Xamarin.Forms
         public event EventHandler CanExecuteChanged;
         public bool CanExecute(object parameter) => canExecute == null || canExecute(parameter);
         public void Execute(object parameter) => execute(parameter);
-        public void ChangeCanExecute() => CanExecuteChanged?.Invoke(this, EventArgs.Empty);
     }
     public sealed class Command<T> : Command
     {
@@ -490,7 +481,6 @@ namespace Xamarin.Forms
         static readonly Dictionary<Type, object> instances = new Dictionary<Type, object>();
         public static void Register<T>() where T : class => Register<T, T>();
         public static void Register<T, TImpl>() where T : class where TImpl : class, T { lock (types) if (!types.Contains(typeof(TImpl))) types.Add(typeof(TImpl)); }
-        public static void RegisterSingleton<T>(T instance) where T : class { lock (types) instances[typeof(T)] = instance; }
         public static T Get<T>(DependencyFetchTarget fetchTarget = DependencyFetchTarget.GlobalInstance) where T : class
         {
             lock (types)
@@ -509,20 +499,11 @@ namespace Xamarin.Forms
     public static class Device
     {
         public const string Android = "Android", iOS = "iOS", UWP = "UWP";
-        public static string RuntimePlatform => Android;
-        public static TargetIdiom Idiom => TargetIdiom.Phone;
         public static void SetFlags(IReadOnlyList<string> flags) { }
         public static void BeginInvokeOnMainThread(Action action) => Host.Post(action);
-        public static Task InvokeOnMainThreadAsync(Action action) { var t = new TaskCompletionSource<bool>(); Host.Post(() => { try { action(); t.SetResult(true); } catch (Exception e) { t.SetException(e); } }); return t.Task; }
-        public static void StartTimer(TimeSpan interval, Func<bool> callback)
-        {
-            async void Loop() { while (true) { await Task.Delay(interval); if (!callback()) return; } }
-            Host.Post(Loop);
-        }
         public static double GetNamedSize(NamedSize size, Type targetElementType) => Conv.NamedSizes[(int)size];
         public static double GetNamedSize(NamedSize size, Element targetElement) => Conv.NamedSizes[(int)size];
     }
-    public enum TargetIdiom { Unsupported, Phone, Tablet, Desktop, TV, Watch }
 
     public class Application : Element
     {
@@ -547,7 +528,6 @@ namespace Xamarin.Forms
                 if (started) { Host.Post(() => { if (MainPage == value) value.SendAppearing(); }); Host.Changed(); }
             }
         }
-        public Task SavePropertiesAsync() => Task.CompletedTask;
         protected virtual void OnStart() { }
         protected virtual void OnSleep() { }
         protected virtual void OnResume() { }

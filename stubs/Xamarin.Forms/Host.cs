@@ -439,8 +439,6 @@ namespace Xamarin.Forms.Platform.Android
     /// <summary>The Android activity that hosts a Forms application; here it shows it on the text screen.</summary>
     public class FormsAppCompatActivity : global::Android.App.Activity
     {
-        public static int TabLayoutResource { get; set; }
-        public static int ToolbarResource { get; set; }
         protected void LoadApplication(Application application) => Show(application);
         internal static void Show(Application application)
         {

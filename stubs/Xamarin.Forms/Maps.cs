@@ -24,7 +24,6 @@ namespace Xamarin.Forms.Maps
         public double Miles => Meters / MetersPerMile;
         public double Kilometers => Meters / 1000;
         public static Distance FromMiles(double miles) => new Distance(miles * MetersPerMile);
-        public static Distance FromMeters(double meters) => new Distance(meters);
         public static Distance FromKilometers(double kilometers) => new Distance(kilometers * 1000);
         /// <summary>Great-circle (haversine) distance.</summary>
         public static Distance BetweenPositions(Position a, Position b)
@@ -72,7 +71,6 @@ namespace Xamarin.Forms.Maps
         public Color FillColor { get => Get(Color.Default); set => Set(value); }
     }
 
-    public enum MapType { Street, Satellite, Hybrid }
     public class MapClickedEventArgs : EventArgs { public MapClickedEventArgs(Position position) { Position = position; } public Position Position { get; } }
 
     public class Map : View
@@ -83,10 +81,7 @@ namespace Xamarin.Forms.Maps
         public IList<MapElement> MapElements { get; }
         public MapSpan VisibleRegion { get; private set; }
         public bool IsShowingUser { get => Get<bool>(); set => Set(value); }
-        public bool HasZoomEnabled { get => Get(true); set => Set(value); }
-        public bool HasScrollEnabled { get => Get(true); set => Set(value); }
         public bool MoveToLastRegionOnLayoutChange { get => Get(true); set => Set(value); }
-        public MapType MapType { get => Get<MapType>(); set => Set(value); }
         public event EventHandler<MapClickedEventArgs> MapClicked;
         public void MoveToRegion(MapSpan mapSpan) { VisibleRegion = mapSpan; OnPropertyChanged(nameof(VisibleRegion)); Host.Changed(); }
         internal void SendMapClicked(Position p) => MapClicked?.Invoke(this, new MapClickedEventArgs(p));

@@ -26,30 +26,20 @@ namespace Xamarin.Forms
         public Color BackgroundColor { get => Get(Color.Default); set => Set(value); }
         public double HeightRequest { get => Get(-1.0); set => Set(value); }
         public double WidthRequest { get => Get(-1.0); set => Set(value); }
-        public double MinimumHeightRequest { get => Get(-1.0); set => Set(value); }
-        public double MinimumWidthRequest { get => Get(-1.0); set => Set(value); }
         public double Height => HeightRequest;
         public double Width => WidthRequest;
         public double Opacity { get => Get(1.0); set => Set(value); }
-        public double Scale { get => Get(1.0); set => Set(value); }
         public double ScaleX { get => Get(1.0); set => Set(value); }
         public double ScaleY { get => Get(1.0); set => Set(value); }
-        public double Rotation { get => Get(0.0); set => Set(value); }
-        public double TranslationX { get => Get(0.0); set => Set(value); }
-        public double TranslationY { get => Get(0.0); set => Set(value); }
-        public bool InputTransparent { get => Get<bool>(); set => Set(value); }
         public Style Style { get => Get<Style>(); set { Set(value); value?.ApplyTo(this); } }
         public ResourceDictionary Resources { get => Get<ResourceDictionary>() ?? (Resources = new ResourceDictionary()); set => Set(value); }
         public IList<TriggerBase> Triggers { get; } = new List<TriggerBase>();
-        public IList<Behavior> Behaviors { get; } = new List<Behavior>();
         public event EventHandler<FocusEventArgs> Focused;
         public event EventHandler<FocusEventArgs> Unfocused;
         static VisualElement focused; // one element has the focus at a time, as on a phone: focusing one unfocuses the other
         public bool Focus() { if (!IsFocused) { var old = focused; focused = this; old?.Unfocus(); IsFocused = true; Focused?.Invoke(this, new FocusEventArgs(this, true)); } return true; }
         public void Unfocus() { if (IsFocused) { if (focused == this) focused = null; IsFocused = false; Unfocused?.Invoke(this, new FocusEventArgs(this, false)); } }
-        public Task<bool> FadeTo(double opacity, uint length = 250, Easing easing = null) { Opacity = opacity; return Task.FromResult(true); }
     }
-    public class Behavior : BindableObject { }
     public class Easing
     {
         public static readonly Easing Linear = new Easing(), SinIn = new Easing(), SinOut = new Easing(), SinInOut = new Easing(),
@@ -74,7 +64,6 @@ namespace Xamarin.Forms
 
     public class TapGestureRecognizer : Element, IGestureRecognizer
     {
-        public int NumberOfTapsRequired { get => Get(1); set => Set(value); }
         public ICommand Command { get => Get<ICommand>(); set => Set(value); }
         public object CommandParameter { get => Get<object>(); set => Set(value); }
         public event EventHandler Tapped;
@@ -96,11 +85,9 @@ namespace Xamarin.Forms
     public abstract class Layout : View
     {
         public Thickness Padding { get => Get<Thickness>(); set => Set(value); }
-        public bool IsClippedToBounds { get => Get<bool>(); set => Set(value); }
         internal virtual IEnumerable<View> Items => Enumerable.Empty<View>();
         public IReadOnlyList<Element> Children => Items.Cast<Element>().ToList();
         protected virtual void LayoutChildren(double x, double y, double width, double height) { }
-        public void ForceLayout() { }
     }
 
     public enum StackOrientation { Vertical, Horizontal }
@@ -147,8 +134,6 @@ namespace Xamarin.Forms
         public View Content { get => Get<View>(); set => Set(value); }
         public ScrollOrientation Orientation { get => Get<ScrollOrientation>(); set => Set(value); }
         internal override IEnumerable<View> Items => Content == null ? Enumerable.Empty<View>() : new[] { Content };
-        public Task ScrollToAsync(Element element, ScrollToPosition position, bool animated) => Task.CompletedTask;
-        public Task ScrollToAsync(double x, double y, bool animated) => Task.CompletedTask;
     }
     public enum ScrollOrientation { Vertical, Horizontal, Both, Neither }
     public class Frame : ContentView
@@ -169,7 +154,6 @@ namespace Xamarin.Forms
         public string Title { get => Get<string>(); set => Set(value); }
         public ImageSource IconImageSource { get => Get<ImageSource>(); set => Set(value); }
         public FileImageSource Icon { get => Get<FileImageSource>(); set => Set(value); }
-        public ImageSource BackgroundImageSource { get => Get<ImageSource>(); set => Set(value); }
         public Thickness Padding { get => Get<Thickness>(); set => Set(value); }
         public bool IsBusy { get => Get<bool>(); set => Set(value); }
         public IList<ToolbarItem> ToolbarItems { get; }
@@ -201,10 +185,6 @@ namespace Xamarin.Forms
         public Task DisplayAlert(string title, string message, string cancel) => Host.Alert(title, message, new[] { cancel }, null);
         public async Task<bool> DisplayAlert(string title, string message, string accept, string cancel) =>
             await Host.Alert(title, message, new[] { accept, cancel }, null) == accept;
-        public Task<string> DisplayActionSheet(string title, string cancel, string destruction, params string[] buttons) =>
-            Host.Alert(title, null, buttons.Concat(new[] { destruction, cancel }).Where(b => b != null).ToArray(), cancel);
-        public Task<string> DisplayPromptAsync(string title, string message, string accept = "OK", string cancel = "Cancel", string placeholder = null, int maxLength = -1, Keyboard keyboard = null, string initialValue = "")
-            => Host.Alert(title, message, new[] { accept, cancel }, cancel);
     }
     [ContentProperty("Content")]
     public class ContentPage : Page
@@ -221,7 +201,6 @@ namespace Xamarin.Forms
         public NavigationPage() { Navigation = new NavigationProxy(this); }
         public NavigationPage(Page root) : this() { Push(root); }
         public Page CurrentPage => stack.LastOrDefault();
-        public Page RootPage => stack.FirstOrDefault();
         public Color BarBackgroundColor { get => Get(Color.Default); set => Set(value); }
         public Color BarTextColor { get => Get(Color.Default); set => Set(value); }
         public event EventHandler<NavigationEventArgs> Pushed, Popped, PoppedToRoot;
@@ -266,13 +245,10 @@ namespace Xamarin.Forms
         internal void Remove(Page page) { if (page == CurrentPage) { PopAsync(); return; } stack.Remove(page); page.Parent = null; }
         public static void SetHasNavigationBar(BindableObject page, bool value) => page.values["NavigationPage.HasNavigationBar"] = value;
         public static bool GetHasNavigationBar(BindableObject page) => !page.values.TryGetValue("NavigationPage.HasNavigationBar", out var v) || (bool)v;
-        public static void SetHasBackButton(Page page, bool value) => page.values["NavigationPage.HasBackButton"] = value;
         public static void SetTitleView(BindableObject element, View value) { element.values["NavigationPage.TitleView"] = value; if (element is Element e) value.Parent = e; }
         public static View GetTitleView(BindableObject element) => element.values.TryGetValue("NavigationPage.TitleView", out var v) ? (View)v : null;
-        public static void SetBackButtonTitle(BindableObject page, string value) => page.values["NavigationPage.BackButtonTitle"] = value;
     }
 
-    public enum MasterBehavior { Default, SplitOnLandscape, Split, Popover, SplitOnPortrait }
     public class MasterDetailPage : Page
     {
         public Page Master { get => Get<Page>(); set => Set(value); }
@@ -290,8 +266,6 @@ namespace Xamarin.Forms
             }
         }
         public bool IsPresented { get => Get<bool>(); set { Set(value); Host.Changed(); } }
-        public bool IsGestureEnabled { get => Get(true); set => Set(value); }
-        public MasterBehavior MasterBehavior { get => Get<MasterBehavior>(); set => Set(value); }
         public event EventHandler IsPresentedChanged;
         internal override void OnStored(string name, object old, object value) { if (name == nameof(IsPresented)) IsPresentedChanged?.Invoke(this, EventArgs.Empty); }
         internal override IEnumerable<Page> Shown => new[] { Master, Detail }.Where(p => p != null);
@@ -370,7 +344,6 @@ namespace Xamarin.Forms
     {
         public string Text { get => Get<string>(); set => Set(value); }
         public ImageSource IconImageSource { get => Get<ImageSource>(); set => Set(value); }
-        public bool IsDestructive { get => Get<bool>(); set => Set(value); }
         public bool IsEnabled { get => Get(true); set => Set(value); }
         public ICommand Command { get => Get<ICommand>(); set => Set(value); }
         public object CommandParameter { get => Get<object>(); set => Set(value); }
