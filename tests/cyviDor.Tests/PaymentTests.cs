@@ -54,6 +54,7 @@ namespace cyviDor.Tests
         static void Checkout(int lemonades)
         {
             var menu = Page<MenuPage>();
+            See("Lemonade");
             var shown = TextScreen.OnUi(() => menu.configClient);
             D("tap Lemonade");
             See("Button_AddToCart");
