@@ -23,6 +23,17 @@ namespace cyviDor.Tests
             return string.IsNullOrWhiteSpace(body) || body.Trim() == "null" ? null : JObject.Parse(body);
         }
 
+        /// <summary>A new phone whose Google account signs in; the menu shows the welcome points.</summary>
+        internal static string SignedInWithGoogle(string who)
+        {
+            var email = NewEmail(who);
+            StartNew(googleAccount: email + ",Gina,Green");
+            Welcome();
+            Do("tap BtnLoginGoogle");
+            See("GINA 500 points");
+            return email;
+        }
+
         /// <summary>The welcome page once the config has come (the social buttons shown).</summary>
         internal static void Welcome()
         {
@@ -202,11 +213,7 @@ namespace cyviDor.Tests
         [Fact]
         public void J9_SideMenu_EachItemOpensItsPageWithTheUser()
         {
-            var email = NewEmail("menu");
-            StartNew(googleAccount: email + ",Gina,Green");
-            Welcome();
-            Do("tap BtnLoginGoogle");
-            See("GINA 500 points");
+            var email = SignedInWithGoogle("menu");
             Do("tap Profile");
             Page<ProfilePage>();
             See(email);

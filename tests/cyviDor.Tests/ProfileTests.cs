@@ -12,11 +12,7 @@ namespace cyviDor.Tests
         [Fact]
         public void J24_Profile_InvalidEditThenSavedThenSpanishFromThenOnAndAtTheNextStart()
         {
-            var email = NewEmail("prof");
-            StartNew(googleAccount: email + ",Gina,Green");
-            Welcome();
-            Do("tap BtnLoginGoogle");
-            See("GINA 500 points");
+            var email = SignedInWithGoogle("prof");
             Do("tap Profile");
             Page<ProfilePage>();
             See("= \"500\"");
