@@ -436,8 +436,8 @@ namespace Xamarin.Forms
             }
         }
         internal List<object> Items => Rows().Where(r => !r.header).Select(r => r.item).ToList();
-        internal event EventHandler<object> ScrolledTo;
-        protected void Scrolled(object item) => ScrolledTo?.Invoke(this, item);
+        internal object ScrolledTo;   // the row the list was last scrolled to (the text screen marks it)
+        protected void Scrolled(object item) => ScrolledTo = item;
     }
 
     public class ItemTappedEventArgs : EventArgs

@@ -408,7 +408,7 @@ namespace Xamarin.Forms
                 bool selected = lv != null ? ReferenceEquals(lv.SelectedItem, r.item) : ih is SelectableItemsView sv && (ReferenceEquals(sv.SelectedItem, r.item) || sv.SelectedItems.Contains(r.item));
                 if (ih is CarouselView cv && cv.Position == index) selected = true;
                 var rowItem = new Item { el = ih, row = r, list = ih, text = "" };
-                Line(sb, items, rowItem, d + 1, $"[{index++}]{(selected ? " (selected)" : "")}" + (cell == null ? " " + r.item : ""));
+                Line(sb, items, rowItem, d + 1, $"[{index++}]{(selected ? " (selected)" : "")}{(ReferenceEquals(ih.ScrolledTo, r.item) ? " (scrolled to)" : "")}" + (cell == null ? " " + r.item : ""));
                 var outer = rowCtx; rowCtx = rowItem;
                 try { if (cell != null) Render(ViewOf(cell), d + 2, sb, items); } finally { rowCtx = outer; }
                 if (cell is Cell c) foreach (var m in c.ContextActions) Line(sb, items, new Item { el = m }, d + 2, $"menu \"{m.Text}\"");

@@ -101,25 +101,21 @@ namespace cyviDor.Tests
                 && screen.IndexOf("Build your bowl") < drinks && drinks < screen.IndexOf("Lemonade"), screen);
 
             // a category button scrolls the list to its first item
-            var page = Page<MenuPage>();
-            var list = TextScreen.OnUi(() => Field<ListView>(page, "MenuListView"));
-            object scrolled = null;
-            var scrolledTo = list.GetType().GetEvent("ScrolledTo", BindingFlags.NonPublic | BindingFlags.Instance);
-            scrolledTo.GetAddMethod(true).Invoke(list, new object[] { new EventHandler<object>((s, o) => scrolled = o) });
-            Do("tap Drinks");
-            Assert.Equal("Lemonade", (scrolled as Model.Menu)?.Name);
+            Assert.Matches("\\(scrolled to\\)\\s+Label \"Lemonade\"", Do("tap Drinks"));
 
-            // a header collapses its category, and expands it again
+            // a header collapses its category, and expands it again; jumping to it while collapsed goes nowhere
             var header = Id(TextScreen.Show(), "Label \"Bowls\"", "ImageButton");
             Do("tap " + header);
             screen = See("Label \"Coffee\"");
             Assert.DoesNotContain("Build your bowl", screen);
             Assert.Contains("Classic Burger", screen);
+            Assert.DoesNotContain("error", Do("tap Bowls"));
             Do("tap " + header);
             See("Build your bowl");
 
             Do("refresh MenuListView");
             See("Build your bowl");
+            var list = TextScreen.OnUi(() => Field<ListView>(Page<MenuPage>(), "MenuListView"));
             Assert.True(TextScreen.WaitUntil(() => !list.IsRefreshing, TimeSpan.FromSeconds(15)));
 
             // pickup / delivery

@@ -449,7 +449,8 @@ namespace cyviDor.View
                 if (c.Category == category) break;
                 i++;
             }
-            MenuListView.ScrollTo(((ObservableCollection<CategoryMenu>)MenuListView.ItemsSource)[i][0], ScrollToPosition.Start, false);
+            var group = ((ObservableCollection<CategoryMenu>)MenuListView.ItemsSource)[i];
+            if (group.Count > 0) MenuListView.ScrollTo(group[0], ScrollToPosition.Start, false);
         }
 
         //llenar el locations no a nivel de App, solo en esta pantalla
