@@ -206,9 +206,9 @@ namespace Xamarin.Forms
                         int i = int.Parse(arg.Substring(s2 + 1));
                         if (el is Picker pk) { if (i < 0 || i >= pk.Shown.Count) throw new InvalidOperationException("no item " + i); pk.SelectedIndex = i; return null; }
                         if (!(el is ItemsHost ih)) throw new InvalidOperationException("not a list");
-                        var list = ih.Items;
-                        if (i < 0 || i >= list.Count) throw new InvalidOperationException("no item " + i);
-                        PickItem(ih, ih.Rows().First(r => !r.header && ReferenceEquals(r.item, list[i])));
+                        var rows = ih.Rows().Where(r => !r.header).ToList();
+                        if (i < 0 || i >= rows.Count) throw new InvalidOperationException("no item " + i);
+                        PickItem(ih, rows[i]);
                         return null;
                     }
                 case "refresh":

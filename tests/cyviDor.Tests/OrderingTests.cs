@@ -221,6 +221,9 @@ namespace cyviDor.Tests
             Do("tap 15%");                                            // 15% of the total
             See("= \"$1.90\"  <TXTTIP>");
             See("Place order $14.59");
+            Do("pick TipsCollectionView 0");                          // then 10%: of the total without the first tip
+            See("= \"$1.27\"  <TXTTIP>");
+            See("Place order $13.96");
             Do("type TXTTIP 2");
             See("Place order $14.69");
             Do("type TXTTIP two");

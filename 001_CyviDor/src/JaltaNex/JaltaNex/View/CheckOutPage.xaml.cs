@@ -518,7 +518,7 @@ namespace cyviDor.View
         private void TipsCollectionView_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
                double selectionPorcentage = (Double)(e.CurrentSelection)[0];
-               double pagoTip = (double)order.Total * selectionPorcentage;
+               double pagoTip = ((double)order.Total - order.Tip) * selectionPorcentage;
                TXTTIP.Text = pagoTip.ToString("C");
         }
 
