@@ -20,8 +20,8 @@ namespace cyviDor.Droid
         // The device's push token, kept in the app's data folder as the phone keeps it.
         static string PushToken()
         {
-            var folder = Environment.GetEnvironmentVariable("CYVIDOR_DATA")
-                ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".cyvidor");
+            var folder = System.Environment.GetEnvironmentVariable("CYVIDOR_DATA")
+                ?? Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile), ".cyvidor");
             var file = Path.Combine(folder, "push-token.txt");
             if (!File.Exists(file))
             {
