@@ -528,7 +528,8 @@ namespace CyviDorServer
             if (!pseTransactions.TryGetValue(tx, out var t)) return Results.NotFound();
             string outcome = Str(t["bank"]["outcome"]);
             (string state, string code, string lap, string message) = outcome == "approve" ? ("4", "1", "APPROVED", "Transacción aprobada")
-                : outcome == "reject" ? ("6", "4", "DECLINED", "Transacción rechazada") : ("6", "5", "ERROR", "Transacción fallida");
+                : outcome == "reject" ? ("6", "4", "DECLINED", "Transacción rechazada")
+                : outcome == "pending" ? ("7", "25", "PENDING", "Transacción pendiente") : ("6", "5", "ERROR", "Transacción fallida");
             t["state"] = lap;
             var q = new List<KeyValuePair<string, string>>
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
@@ -249,6 +250,28 @@ namespace cyviDor.Tests
                 ((double)o["subTotal"], Math.Round((double)o["tax"], 2), (double)o["tip"], Math.Round((double)o["total"], 2), (string)o["status"], (string)o["orderType"], (string)o["paymentType"]));
             Assert.Contains("Payment: Pay at the restaurant", (string)o["orderInstructions"]);
             Assert.Equal(new[] { "Veggie Burger", "Lemonade" }, o["orderItems"].Select(i => (string)i["name"]));
+        }
+
+        [Fact]
+        public void Tips_ChosenFromTheListInTheDevicesRegionalFormat()
+        {
+            Guest();
+            ChooseLocation("Chapinero");
+            AddToCart("Lemonade", "1");
+            var culture = TextScreen.OnUi(() => CultureInfo.CurrentCulture);
+            TextScreen.OnUi(() => CultureInfo.CurrentCulture = new CultureInfo("es-ES"));   // a phone whose money reads "3,24 €"
+            try
+            {
+                Do("tap ToolbarItem_Checkout");
+                Page<CheckOutPage>();
+                See("Place order 3,24 €");
+                Do("tap RBPayStore");
+                Do("pick TipsCollectionView 1");                      // 15%
+                See("= \"0,49 €\"  <TXTTIP>");
+                See("Place order 3,73 €");
+                Assert.Null(TextScreen.PendingAlert);
+            }
+            finally { TextScreen.OnUi(() => CultureInfo.CurrentCulture = culture); }
         }
 
         [Fact]

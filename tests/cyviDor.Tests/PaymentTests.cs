@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -251,7 +252,7 @@ namespace cyviDor.Tests
             Checkout(3);
             var email = NewEmail();
             Details(email);
-            Card("4000000000000002", "12/29", "123", zip);
+            Card("4000000000000002", "1229", "123", zip);   // the date typed without its slash
             Submit(location);
             Alert(message, "OK");
             Page<CheckOutPage>();
@@ -309,15 +310,23 @@ namespace cyviDor.Tests
         [Fact]
         public void UtilPayment_PayuChargeSignatureIsMd5OfKeyMerchantReferenceValueCurrency()
         {
-            var token = TokenPayu("4111111111111111");
-            var tokenResponse = JsonConvert.DeserializeObject(JsonConvert.SerializeObject(new { code = "SUCCESS", creditCardToken = JObject.FromObject(token)["creditCardToken"] }),
-                typeof(Order).Assembly.GetType("cyviDor.Model.Payu.CreditCardTokenResponse"));
-            var order = new Order { Location = new cyviDor.Model.Location { PaymentConfig = Payu() }, User = new User { Email = "p@test.example" } };
-            var charge = JObject.FromObject(utilPayment.GetMethod("CreateChargePayu").Invoke(null, new object[] { 12.5, order, tokenResponse }));
-            var o = charge["transaction"]["order"];
-            var expected = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("4Vj8eK4rloUd272L48hsrarnUA~508029~" + (string)o["referenceCode"] + "~12.5~COP")));
-            Assert.Equal(expected, (string)o["signature"]);
-            Assert.Equal("VISA", (string)charge["transaction"]["paymentMethod"]);
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("es-CO");   // a phone whose regional format has a decimal comma
+            try
+            {
+                var token = TokenPayu("4111111111111111");
+                var tokenResponse = JsonConvert.DeserializeObject(JsonConvert.SerializeObject(new { code = "SUCCESS", creditCardToken = JObject.FromObject(token)["creditCardToken"] }),
+                    typeof(Order).Assembly.GetType("cyviDor.Model.Payu.CreditCardTokenResponse"));
+                var order = new Order { Location = new cyviDor.Model.Location { PaymentConfig = Payu() }, User = new User { Email = "p@test.example" } };
+                var charge = JObject.FromObject(utilPayment.GetMethod("CreateChargePayu").Invoke(null, new object[] { 12.5, order, tokenResponse }));
+                var o = charge["transaction"]["order"];
+                var expected = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("4Vj8eK4rloUd272L48hsrarnUA~508029~" + (string)o["referenceCode"] + "~12.5~COP")));
+                Assert.Equal(expected, (string)o["signature"]);
+                Assert.Equal("VISA", (string)charge["transaction"]["paymentMethod"]);
+                var pse = JObject.FromObject(utilPayment.GetMethod("CreateChargePSE").Invoke(null, new object[] { "1007", "Paula Payer", "N", "CC", "1020304050", 12.5, order }));
+                Assert.Equal("12.5", (string)pse["transaction"]["order"]["additionalValues"]["TX_VALUE"]["value"]);
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
         }
 
         // ---- J20 PSE ----
@@ -342,14 +351,18 @@ namespace cyviDor.Tests
             D("type document 1020304050");
         }
 
-        [Fact]
-        public void J20_PseApprovedByTheBankPlacesTheOrder()
+        [Theory]
+        [InlineData("BANCOLOMBIA")]
+        [InlineData("BANCO POPULAR")]   // the payment left pending at the bank (polTransactionState 7)
+        public void J20_PseApprovedOrPendingAtTheBankPlacesTheOrder(string bank)
         {
             var email = NewEmail();
             ToPse(email);
             int visits = BrowserVisits();
-            PseForm("BANCOLOMBIA");
+            PseForm(bank);
             D("tap Button_PSE");
+            Assert.True(TextScreen.WaitUntil(() => TextScreen.PendingAlert != null, TimeSpan.FromSeconds(15)), TextScreen.Show());
+            Assert.Contains("disabled", Line("Button_CheckOut"));   // the checkout's appearing does not enable it while the order is placed
             Alert("received your order", "OK");
             Assert.Equal(visits + 1, BrowserVisits());
             var order = Orders(email).Single();
@@ -402,6 +415,30 @@ namespace cyviDor.Tests
             Assert.Equal(visits + 2, BrowserVisits());
             Assert.Equal(crashes, TextScreen.Errors.Count);
             Assert.Empty(Orders(email));
+        }
+
+        [Fact]
+        public void Pse_NotApprovedThenPaidAtTheRestaurant_NotPrepaidAndThePointsRedeemedOnce()
+        {
+            var email = Registered("Usaquen", 3);
+            D("tap RBRedeemPointsValue2");
+            Alert("Use 500 points", "Continue");
+            D("tap RBPayPSE");
+            Submit("Usaquen");
+            Page<PsePage>();
+            See("BANCO DAVIVIENDA");
+            PseForm("BANCO DAVIVIENDA");
+            D("tap Button_PSE");
+            Page<PaymentRetry>();
+            D("tap Button_Reintento");
+            Alert("Error al realizar la transacción", "ERROR");
+            Page<CheckOutPage>();
+            Assert.True(TextScreen.WaitUntil(() => !Line("Button_CheckOut").Contains("disabled"), TimeSpan.FromSeconds(15)), TextScreen.Show());
+            D("tap RBPayStore");
+            Submit("Usaquen");
+            Alert("received your order", "OK");
+            See("PAULA 0 points");
+            Assert.False((bool)Orders(email).Single(o => (double)o["total"] == 4.32)["prepaid"]);
         }
 
         // ---- J21 guest registers at checkout ----

@@ -205,7 +205,7 @@ namespace cyviDor.View
             OrderItem.TotalItem = calcTotal();
             OrderItem.TotalAddons = calcTotalAddons();
             OrderItem.Instructions = customInstructions.Text;
-            tcsOrderItem?.SetResult(OrderItem);
+            tcsOrderItem?.TrySetResult(OrderItem);
             await Navigation.PopToRootAsync();
         }
 

@@ -14,6 +14,10 @@ namespace cyviDor.Controller
             string json = JsonConvert.SerializeObject(charge);
             UtilRest clientPayment = new UtilRest();
             string jsonResponse = await clientPayment.Post(UtilRest.URI_PAYMENT_CHARGE, json);
+            if (jsonResponse.Equals("Error"))
+            {
+                return null;
+            }
             ChargeResponse chargeResponse = JsonConvert.DeserializeObject<ChargeResponse>(jsonResponse);
             return chargeResponse;
         }

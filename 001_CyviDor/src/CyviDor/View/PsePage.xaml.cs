@@ -174,6 +174,7 @@ namespace cyviDor.View
             {
                 tcsResultPSE?.SetResult(UtilConstantsPayu.FAILED);
                 await DisplayAlert("ERROR", "Error al realizar la transacción!", "ERROR");
+                await Navigation.PopAsync();
                 return;
             }
 
@@ -271,6 +272,10 @@ namespace cyviDor.View
             {
                 statusTransaction = UtilConstantsPayu.REJECTED;
             }
+            else if (polTransactionState.Equals("7"))
+            {
+                statusTransaction = UtilConstantsPayu.PENDING;
+            }
 
             if (statusTransaction.Equals(UtilConstantsPayu.FAILED) || statusTransaction.Equals(UtilConstantsPayu.REJECTED))
             {
@@ -283,7 +288,7 @@ namespace cyviDor.View
                 tcsResultPSE?.SetResult(pseResult);
                 await Navigation.PopAsync();
             }
-            else if(statusTransaction.Equals(UtilConstantsPayu.APPROVED))
+            else if(statusTransaction.Equals(UtilConstantsPayu.APPROVED) || statusTransaction.Equals(UtilConstantsPayu.PENDING))
             {
                 tcsResultPSE?.SetResult(statusTransaction);
             }

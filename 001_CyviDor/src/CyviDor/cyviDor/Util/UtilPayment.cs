@@ -165,7 +165,7 @@ namespace cyviDor
 
             AdditionalValues additionalValues = new AdditionalValues();
             TxValue txValue = new TxValue();
-            txValue.Value = amount.ToString();
+            txValue.Value = amount.ToString(System.Globalization.CultureInfo.InvariantCulture);
             txValue.Currency = UtilConstantsPayu.CURRENCY;
             additionalValues.TxValue = txValue;
             orderPayu.AdditionalValues = additionalValues;
@@ -231,7 +231,7 @@ namespace cyviDor
 
             AdditionalValues additionalValues = new AdditionalValues();
             TxValue txValue = new TxValue();
-            txValue.Value = amount.ToString();
+            txValue.Value = amount.ToString(System.Globalization.CultureInfo.InvariantCulture);
             txValue.Currency =UtilConstantsPayu.CURRENCY;
             additionalValues.TxValue = txValue;
             orderPayu.AdditionalValues = additionalValues;

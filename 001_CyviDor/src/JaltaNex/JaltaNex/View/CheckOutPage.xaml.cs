@@ -378,7 +378,7 @@ namespace cyviDor.View
             try
             {
                 CreditCardTokenResponse responsetoken = null;
-                tokenRequest = UtilPayment.CreateTokenPayu(CCNumber.Text.Replace(" ", string.Empty), int.Parse((CCExpDate.Text.Split('/'))[0]), int.Parse((CCExpDate.Text.Split('/'))[1]), CVV.Text, CCNumber.Text, fullName, order.Location.PaymentConfig);
+                tokenRequest = UtilPayment.CreateTokenPayu(CCNumber.Text.Replace(" ", string.Empty), int.Parse(CCExpDate.Text.Substring(0, 2)), int.Parse(CCExpDate.Text.Substring(2).TrimStart('/')), CVV.Text, CCNumber.Text, fullName, order.Location.PaymentConfig);
 
 
                 if (UtilConstantsPayu.UseToken)
@@ -419,7 +419,7 @@ namespace cyviDor.View
                 await DisplayAlert(AppResources.MessageError, e.Message, AppResources.MessageOK);
                 return false;
             }
-            return true;
+            return false;
         }
 
         private async Task<bool> createChargeAsync(double amount)
@@ -433,7 +433,7 @@ namespace cyviDor.View
             var UtilPay = new UtilPayment();
             try
             {
-                token = UtilPay.CreateToken(CCNumber.Text, int.Parse((CCExpDate.Text.Split('/'))[0]), int.Parse((CCExpDate.Text.Split('/'))[1]), CVV.Text, ZipCode.Text, order.Location.PaymentConfig.PkStripe);
+                token = UtilPay.CreateToken(CCNumber.Text, int.Parse(CCExpDate.Text.Substring(0, 2)), int.Parse(CCExpDate.Text.Substring(2).TrimStart('/')), CVV.Text, ZipCode.Text, order.Location.PaymentConfig.PkStripe);
             }
             catch (Exception e)
             {
@@ -459,7 +459,7 @@ namespace cyviDor.View
                 return true;
             }
 
-            await DisplayAlert(AppResources.MessageError, response.Message, AppResources.MessageOK);
+            await DisplayAlert(AppResources.MessageError, response?.Message, AppResources.MessageOK);
             return false;
         }
 
@@ -525,7 +525,7 @@ namespace cyviDor.View
         private async void TXTTIP_TextChanged(object sender, TextChangedEventArgs e)
         {
             double number;
-            CultureInfo culture = CultureInfo.CreateSpecificCulture("en-US");
+            CultureInfo culture = CultureInfo.CurrentCulture;
             bool result = Double.TryParse(TXTTIP.Text, NumberStyles.Currency, culture, out number);
             if (!result && TXTTIP.Text != "" && TXTTIP.Text != "$")
             {

@@ -95,6 +95,8 @@ namespace cyviDor.View
 
         protected override async void OnAppearing()
         {
+            if (activityIndicatorSubmit.IsRunning)
+                return;
             activityIndicator.IsRunning = true;
             Button_CheckOut.IsEnabled = false;
             lblAddress.IsEnabled = false;
@@ -224,7 +226,8 @@ namespace cyviDor.View
                                 {
                                     Button_CheckOut.IsEnabled = true;
                                     activityIndicatorSubmit.IsRunning = false;
-                                    order.User.Rewards.RedeemedPoints = order.User.Rewards.RedeemedPoints - order.OrderRewards.PointsOrder;
+                                    order.Prepaid = false;
+                                    order.ChargeResponse = null;
                                     return;
                                 }
                             }
@@ -294,6 +297,8 @@ namespace cyviDor.View
                             }
                             else
                             {
+                                if (order.OrderRewards.Status == UtilConstants.REWARDS_STATUS_REDEEM)
+                                    order.User.Rewards.RedeemedPoints = order.User.Rewards.RedeemedPoints - order.OrderRewards.PointsOrder;
                                 await DisplayAlert(AppResources.MessageError, AppResources.MessageError, AppResources.MessageOK);
                             }
                         }

@@ -124,6 +124,10 @@ namespace cyviDor.View
                     statusTransaction = UtilConstantsPayu.REJECTED;
                     await DisplayAlert("ERROR", "Error al realizar la transacción!", "ERROR");
                 }   
+                else if (polTransactionState.Equals("7"))
+                {
+                    statusTransaction = UtilConstantsPayu.PENDING;
+                }
                 tcsResultPayment?.TrySetResult(statusTransaction); 
                 
                 await Navigation.PopAsync();
