@@ -80,6 +80,10 @@ namespace cyviDor.Tests
                 Do("tap Add party");
                 Alert("Enter the number of people.");
             }
+            Do("type quantityPeople 0");                     // the backend does not take it: the page stays
+            Do("tap Add party");
+            Alert("The wait list is not set up");
+            Page<AddWaitList>();
             Do("type quantityPeople 4");
             Do("tap CBFirstAvaliable");
             Do("tap Add party");

@@ -116,6 +116,7 @@ namespace cyviDor.View
             }
             else {
                 await DisplayAlert(AppResources.MessageFailed, AppResources.MessageConfigWaitListError, AppResources.MessageError);
+                return;
             }
             Application.Current.MainPage = new MenuDetailPageWaitList(waitList);
         }

@@ -15,6 +15,10 @@ namespace cyviDor.Controller
             var wL = waitList;
             string result = JsonConvert.SerializeObject(wL);
             var response = await new UtilRest().Post(UtilRest.URI_WAITLIST, result);
+            if (response.Equals("Error"))
+            {
+                return new WaitListResponse();
+            }
             var wls = JsonConvert.DeserializeObject<WaitListResponse>(response);
             if (wls != null)
             {

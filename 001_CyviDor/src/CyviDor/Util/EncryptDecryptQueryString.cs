@@ -9,7 +9,7 @@ namespace cyviDor.Util
     /// </summary>
     public class EncryptDecryptQueryString
     {
-        public const string _KEY = "cyviDor!2022#key";
+        public static readonly string _KEY = Environment.GetEnvironmentVariable("CYVIDOR_QUERY_KEY") ?? "cyviDor!2022#key";
 
         private static readonly byte[] SALT = Encoding.UTF8.GetBytes("cyviDor.salt");
 

@@ -40,7 +40,7 @@ namespace cyviDor.Util
         // Correo del restaurante (formulario de contacto).
         public static readonly string EMAIL_SMTP = GetSetting("CYVIDOR_SMTP_HOST", "localhost");
         public const string EMAIL_COMPANY = "restaurant@cyvidor.test";
-        public const string EMAIL_PASSWORD_COMPANY = "cyvidor-smtp";
+        public static readonly string EMAIL_PASSWORD_COMPANY = GetSetting("CYVIDOR_SMTP_PASSWORD", "cyvidor-smtp");
 
         /// <summary>Sitio del desarrollador de la aplicación (logo del menú lateral).</summary>
         public const string OXESURL = "https://oxes.example/";

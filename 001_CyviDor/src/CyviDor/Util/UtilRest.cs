@@ -113,6 +113,10 @@ namespace cyviDor.Util
             {
                 return ERROR;
             }
+            catch (TaskCanceledException)
+            {
+                return ERROR;
+            }
         }
 
         /// <summary>Convierte el cuerpo JSON de una respuesta (ya leída por GetAsync) al modelo T.</summary>

@@ -74,7 +74,7 @@ namespace cyviDor.View
                 mapLocations.MoveToRegion(MapSpan.FromCenterAndRadius(
                                         new Position(config.Client.Latitud, config.Client.Longitud),
                                         Distance.FromMiles(10)));
-                LoadLocationsPins();
+                await LoadLocationsPins();
             }
             catch (Exception error)
             {
@@ -82,7 +82,7 @@ namespace cyviDor.View
             }
         }
 
-        private async void LoadLocationsPins()
+        private async System.Threading.Tasks.Task LoadLocationsPins()
         {
             Xamarin.Essentials.Location locationUser = null;
 

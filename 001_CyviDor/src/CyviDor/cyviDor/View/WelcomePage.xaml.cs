@@ -174,6 +174,7 @@ namespace cyviDor
 
         private async void OnLoginGoogleClicked(object sender, EventArgs e)
         {
+            _googleClientManager.OnLogin -= OnLoginCompleted;
             _googleClientManager.OnLogin += OnLoginCompleted;
             try
             {
@@ -293,36 +294,44 @@ namespace cyviDor
         {
             EnabledBtn();
 
-            var account = await appleSignInService.SignInAsync();
-            if (account != null)
+            try
             {
-                Xamarin.Essentials.Preferences.Set("LoggedIn", true);
-                await SecureStorage.SetAsync("AppleUserIdKey", account.UserId);
-
-                if (account.Email != null && account.Email != "")
+                var account = await appleSignInService.SignInAsync();
+                if (account != null)
                 {
-                    await SecureStorage.SetAsync("AppleUserEmail", account.Email);
-                }
-                else
-                {
-                    account.Email = await SecureStorage.GetAsync("AppleUserEmail");
+                    Xamarin.Essentials.Preferences.Set("LoggedIn", true);
+                    await SecureStorage.SetAsync("AppleUserIdKey", account.UserId);
 
-                }
-                var userApple = new User();
-                userApple.Email = account.Email;
-                userApple.FirstName = account.FirstName;
-                userApple.LastName = account.LastName;
-                userApple.Passwd = "apple";
-                userApple.Phone = "";
+                    if (account.Email != null && account.Email != "")
+                    {
+                        await SecureStorage.SetAsync("AppleUserEmail", account.Email);
+                    }
+                    else
+                    {
+                        account.Email = await SecureStorage.GetAsync("AppleUserEmail");
 
-                await SecureStorage.SetAsync("LoginUser", userApple.Email);
-                await SecureStorage.SetAsync("SignInSocial", account.AccessToken);
+                    }
+                    var userApple = new User();
+                    userApple.Email = account.Email;
+                    userApple.FirstName = account.FirstName;
+                    userApple.LastName = account.LastName;
+                    userApple.Passwd = "apple";
+                    userApple.Phone = "";
 
-                bool isValidApple = await auth.LoginWitApple(account.IdToken, account.AccessToken);
-                if (isValidApple)
-                {
-                    await LoginCouchbase(userApple);
+                    await SecureStorage.SetAsync("LoginUser", userApple.Email);
+                    await SecureStorage.SetAsync("SignInSocial", account.AccessToken);
+
+                    bool isValidApple = await auth.LoginWitApple(account.IdToken, account.AccessToken);
+                    if (isValidApple)
+                    {
+                        await LoginCouchbase(userApple);
+                    }
                 }
+            }
+            catch (Exception ex)
+            {
+                SecureStorage.Remove("SignInSocial");
+                await Application.Current.MainPage.DisplayAlert(AppResources.MessageError, ex.Message, AppResources.MessageOK);
             }
             ActivedBtn();
         }

@@ -11,7 +11,7 @@ namespace cyviDor.Model
             Rewards = new UserRewards();
         }
 
-        public User(string email, string phone, string passwd)
+        public User(string email, string phone, string passwd) : this()
         {
             Passwd = passwd;
             Email = email;

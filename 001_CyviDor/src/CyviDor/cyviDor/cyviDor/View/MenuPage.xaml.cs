@@ -236,7 +236,7 @@ namespace cyviDor.View
                 await LoadLocations();
                 validate_service();
 
-                LoadOrdersUser(order.User.Email);
+                await LoadOrdersUser(order.User.Email);
                 if (!hasLoaded)
                 {
                     MenuListView.IsRefreshing = true;
@@ -513,7 +513,7 @@ namespace cyviDor.View
             PopupNavigation.Instance.PushAsync(new Popups.PopupOrder(OrderUserLast));
         }
 
-        private async void LoadOrdersUser(string userEmail)
+        private async Task LoadOrdersUser(string userEmail)
         {
             if (userEmail != null)
             {
