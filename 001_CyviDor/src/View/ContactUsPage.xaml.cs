@@ -28,6 +28,7 @@ namespace cyviDor.View
             MessagingCenter.Subscribe<LoginPage, User>(this, "User", async (sender, arg) =>
             {
                 user = arg;
+                emailContact.Text = user.Email;
             });            
             if (user.Email != null)
                 emailContact.Text = user.Email;
@@ -58,8 +59,8 @@ namespace cyviDor.View
                     {
                         ConfigController config = new ConfigController();
                         Config c = await config.GetConfigAsync();
-                        MailMessage mail = new MailMessage();
-                        SmtpClient SmtpServer = new SmtpClient(UtilConstants.EMAIL_SMTP);
+                        using MailMessage mail = new MailMessage();
+                        using SmtpClient SmtpServer = new SmtpClient(UtilConstants.EMAIL_SMTP);
                         mail.From = new MailAddress(this.emailContact.Text);
                         mail.To.Add(UtilConstants.EMAIL_COMPANY);
                         mail.CC.Add (new MailAddress (this.emailContact.Text));

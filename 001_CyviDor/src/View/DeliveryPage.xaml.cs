@@ -248,6 +248,7 @@ namespace cyviDor.View {
             } catch (FeatureNotSupportedException) {
             } catch (Exception ex) {
                 await DisplayAlert("Error" , ex.Message , AppResources.MessageOK);
+                return;
             } finally {
                 activityIndicator.IsRunning = false;
                 ButtonSaveDelivery.IsEnabled = true;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
@@ -106,7 +107,7 @@ namespace cyviDor.ViewModels
                     return;
 
                 place = details;
-                if (!RecentPlaces.Contains(prediction))
+                if (!RecentPlaces.Any(p => p.PlaceId == prediction.PlaceId))
                     RecentPlaces.Insert(0, prediction);
 
                 _pickupText = details.Name;

@@ -12,7 +12,7 @@ namespace cyviDor.Controller
         internal async Task<Object> ValidateCoupon(string codeCoupon, string emailUser, double totalOrder)
         {
             UtilRest clientCoupon = new UtilRest();
-            HttpResponseMessage httpCouponResponse = await clientCoupon.GetAsync(String.Format(UtilRest.URI_COUPON_VALIDATE, codeCoupon, emailUser, totalOrder));
+            HttpResponseMessage httpCouponResponse = await clientCoupon.GetAsync(String.Format(System.Globalization.CultureInfo.InvariantCulture, UtilRest.URI_COUPON_VALIDATE, Uri.EscapeDataString(codeCoupon), Uri.EscapeDataString(emailUser), totalOrder));
             if (httpCouponResponse.IsSuccessStatusCode)
             {
                 Coupon couponValidate = clientCoupon.ConvertObject<Coupon>(httpCouponResponse);

@@ -31,7 +31,7 @@ namespace cyviDor.Controller
         internal async Task<List<Order>> GetOrdersByUserAsync(string user)
         {
             UtilRest clientOrders = new UtilRest();
-            string json = await clientOrders.Get(UtilRest.URI_ORDERS_USER.Replace("{user}", user));
+            string json = await clientOrders.Get(UtilRest.URI_ORDERS_USER.Replace("{user}", Uri.EscapeDataString(user)));
             var settings = new JsonSerializerSettings
             {
                 NullValueHandling = NullValueHandling.Ignore

@@ -51,7 +51,7 @@ namespace cyviDor.Controller
         }
         internal async Task<List<Address>> getAddressByUser(string user)
         {
-            var response = await new UtilRest().Get(UtilRest.URI_ORDERS_USERLISTADDRESS.Replace("{user}",user));
+            var response = await new UtilRest().Get(UtilRest.URI_ORDERS_USERLISTADDRESS.Replace("{user}",Uri.EscapeDataString(user)));
             
             return JsonConvert.DeserializeObject<List<Address>>(response, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
         }
@@ -70,7 +70,7 @@ namespace cyviDor.Controller
         }
         internal async Task<User> GetUserAsync(string u)
         {
-            var response = await new UtilRest().Get(UtilRest.URI_USER_GET.Replace("{user}", u));
+            var response = await new UtilRest().Get(UtilRest.URI_USER_GET.Replace("{user}", Uri.EscapeDataString(u)));
             return JsonConvert.DeserializeObject<User>(response);
         }
     }

@@ -86,6 +86,11 @@ namespace cyviDor
                                 await DisplayAlert(AppResources.MessageCreateAccountError, AppResources.MessageErrorSomething+"\n"+ex.Message, AppResources.MessageOK);
                             }
                         }
+                        else
+                        {
+                            await auth.DeleteUser(user.Email, password.Text);
+                            await DisplayAlert(AppResources.MessageCreateAccountError, AppResources.MessageErrorSomething, AppResources.MessageOK);
+                        }
                     }
                 }
                 catch (Exception ex)

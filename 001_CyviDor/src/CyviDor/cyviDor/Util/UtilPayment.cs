@@ -157,7 +157,7 @@ namespace cyviDor
             Model.Payu.Transaction transaction = new Model.Payu.Transaction();
             OrderPayu orderPayu = new OrderPayu();
             orderPayu.AccountId = order.Location.PaymentConfig.PayuConfig.AccountId;
-            orderPayu.ReferenceCode = UtilConstantsPayu.REFERENCE_CODE + "_" + DateTime.Now.ToString();
+            orderPayu.ReferenceCode = UtilConstantsPayu.REFERENCE_CODE + "_" + DateTime.Now.ToString() + "_" + Guid.NewGuid().ToString("N");
             orderPayu.Description = UtilConstantsPayu.DESCRIPTION_ORDER_PAYU;
             if (order.Location.PaymentConfig.PayuConfig.Test)
                 orderPayu.Description = UtilConstantsPayu.PSE + orderPayu.Description;
@@ -198,7 +198,7 @@ namespace cyviDor
             transaction.PaymentCountry = UtilConstantsPayu.PAYMENT_COUNTRY;
 
             var locahost = Dns.GetHostAddresses(Dns.GetHostName()).FirstOrDefault();
-            transaction.IpAddress = locahost.ToString();
+            transaction.IpAddress = locahost?.ToString();
             request.Transaction = transaction;
             request.Test = order.Location.PaymentConfig.PayuConfig.Test.ToString().ToLower();
             return request;
@@ -291,7 +291,7 @@ namespace cyviDor
             transaction.PaymentCountry = UtilConstantsPayu.PAYMENT_COUNTRY;
 
             var locahost = Dns.GetHostAddresses(Dns.GetHostName()).FirstOrDefault();
-            transaction.IpAddress = locahost.ToString();
+            transaction.IpAddress = locahost?.ToString();
             request.Transaction = transaction;
             request.Test = order.Location.PaymentConfig.PayuConfig.Test.ToString().ToLower();
 

@@ -95,6 +95,7 @@ namespace cyviDor.View
                 Console.WriteLine("Access denied :: " + fneEx.Message);
             }
             List<Model.Location> list = new List<Model.Location>();
+            this.mapLocations.Pins.Clear();
             foreach (Model.Location item in config.Client.Locations)
             {
                 if (locationUser != null)

@@ -68,6 +68,7 @@ namespace cyviDor
                         SecureStorage.Remove(AppleUserIdKey);
                         Preferences.Set(App.LoggedInKey, false);
                         MainPage = new LoginPage();
+                        return;
                     }
                 }
             }

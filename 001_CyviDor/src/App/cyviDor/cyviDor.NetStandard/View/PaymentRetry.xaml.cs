@@ -108,7 +108,7 @@ namespace cyviDor.View
                 }
                 catch (Exception ex)
                 {
-                    await DisplayAlert("error", "excep=>" + ex, "error");
+                    await DisplayAlert("error", ex.Message, "error");
                 }
                 if (polTransactionState.Equals("4") && polResponseCode.Equals("1"))
                 {

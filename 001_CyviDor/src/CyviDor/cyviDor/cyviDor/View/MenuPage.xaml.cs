@@ -497,13 +497,13 @@ namespace cyviDor.View
 
         void RBPickUp_CheckedChanged(object sender, CheckedChangedEventArgs e)
         {
-            order.OrderType = "DELIVERY";
+            order.OrderType = "PICKUP";
             validate_service();
         }
 
         void RBDelivery_CheckedChanged(object sender, CheckedChangedEventArgs e)
         {
-            order.OrderType = "PICKUP";
+            order.OrderType = "DELIVERY";
             validate_service();
         }
 
