@@ -10,14 +10,14 @@ namespace cyviDor.Popups
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PopupOrder : PopupPage
     {
-        Order ama;
+        Order _orderUser;
         Order OrderUser
         {
-            get { return ama; }
+            get { return _orderUser; }
             set
             {
-                if (Object.Equals(ama, value)) return;
-                ama = value;
+                if (Object.Equals(_orderUser, value)) return;
+                _orderUser = value;
                 OnPropertyChanged(nameof(OrderUser));
             }
         }

@@ -16,19 +16,19 @@ namespace cyviDor.View
     public partial class LocationsPage : ContentPage
     {
         Config config;
-        Order ws;
-        WaitList wt;
+        Order _order;
+        WaitList _waitlist;
         private Order order
         {
             get
             {
-                return ws;
+                return _order;
             }
             set
             {
-                if (Equals(ws, value))
+                if (Equals(_order, value))
                     return;
-                ws = value;
+                _order = value;
                 OnPropertyChanged(nameof(order));
             }
         }
@@ -37,13 +37,13 @@ namespace cyviDor.View
         {
             get
             {
-                return wt;
+                return _waitlist;
             }
             set
             {
-                if (Equals(wt, value))
+                if (Equals(_waitlist, value))
                     return;
-                wt = value;
+                _waitlist = value;
                 OnPropertyChanged(nameof(waitlist));
             }
         }

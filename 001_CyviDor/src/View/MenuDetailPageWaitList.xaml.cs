@@ -22,19 +22,19 @@ namespace cyviDor.View
     {
         User user;
         WaitList waitList;
-        Order yh;
+        Order _order;
         Order order
         {
             set
             {
-                if (object.Equals(yh, value))
+                if (object.Equals(_order, value))
                     return;
-                yh = value;
+                _order = value;
                 OnPropertyChanged("order");
             }
             get
             {
-                return yh;
+                return _order;
             }
         }
         public MenuDetailPageWaitList(WaitList waitlist)

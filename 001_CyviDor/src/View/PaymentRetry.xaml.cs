@@ -19,16 +19,16 @@ namespace cyviDor.View
         private string IdValue;
 
         private readonly System.Threading.Tasks.TaskCompletionSource<string> tcsResultPayment;
-        private Order ads;
+        private Order _order;
 
         private Order order
         {
-            get => ads;
+            get => _order;
             set
             {
-                if (Equals(ads, value))
+                if (Equals(_order, value))
                     return;
-                ads = value;
+                _order = value;
                 OnPropertyChanged();
             }
         }

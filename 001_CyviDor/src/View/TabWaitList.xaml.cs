@@ -15,19 +15,19 @@ namespace cyviDor.View
     {
         public StatusWaitList statusWaitList;
         public string colorFilter = Util.UtilConstants.COLOR_WAITLIST_STATUS_DEFAULT;
-        ObservableCollection<WaitListState> ags;
+        ObservableCollection<WaitListState> _waitListArray;
         ObservableCollection<WaitListState> waitListArray
         {
             get
             {
-                return ags;
+                return _waitListArray;
             }
             set
             {
                 if (Equals(waitListArray, value))
                     return;
 
-                ags = value;
+                _waitListArray = value;
                 OnPropertyChanged(nameof(waitListArray));
             }
         }
