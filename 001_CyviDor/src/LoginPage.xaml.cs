@@ -119,7 +119,7 @@ namespace cyviDor
 
         public async System.Threading.Tasks.Task loginSteps(string usr, string pass)
         {
-            EnabledBtn();
+            DisableButtons();
             var cipher = new UtilText();
             UserRequest userRequest = new UserRequest(new User(usr, usr, cipher.Encrypt(pass.Trim())));
             UserController userController = new UserController();
@@ -171,16 +171,16 @@ namespace cyviDor
             {
                 await DisplayAlert(AppResources.MessageError, ex.Message, AppResources.MessageOK);
             }
-            ActivedBtn();
+            EnableButtons();
         }
         
-        private void EnabledBtn()
+        private void DisableButtons()
         {
             activityIndicator.IsRunning = true;
             BtnLogin.IsEnabled = false;
             BtnForgotPassword.IsEnabled = false;
         }
-        private void ActivedBtn()
+        private void EnableButtons()
         {
             BtnLogin.IsEnabled = true;
             BtnForgotPassword.IsEnabled = true;

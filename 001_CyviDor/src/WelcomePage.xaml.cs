@@ -146,7 +146,7 @@ namespace cyviDor
         }
 
         private async Task getLoginSocial() {
-            EnabledBtn();
+            DisableButtons();
 
             try
             {
@@ -169,7 +169,7 @@ namespace cyviDor
             {
             }
 
-            ActivedBtn();
+            EnableButtons();
         }
 
         private async void OnLoginGoogleClicked(object sender, EventArgs e)
@@ -208,7 +208,7 @@ namespace cyviDor
 
         private async void OnLoginCompleted(object sender, GoogleClientResultEventArgs<GoogleUser> loginEventArgs)
         {
-            EnabledBtn();
+            DisableButtons();
 
             if (loginEventArgs.Data != null)
             {
@@ -236,11 +236,11 @@ namespace cyviDor
             }
             _googleClientManager.OnLogin -= OnLoginCompleted;
 
-            ActivedBtn();
+            EnableButtons();
         }
         private async void OnLoginFacebookClicked(object sender, EventArgs e)
         {
-            EnabledBtn();
+            DisableButtons();
 
             try
             {
@@ -287,12 +287,12 @@ namespace cyviDor
                 SecureStorage.Remove("SignInSocial");
                 await Application.Current.MainPage.DisplayAlert(AppResources.MessageError, ex.Message, AppResources.MessageOK);
             }
-            ActivedBtn();
+            EnableButtons();
         }
 
         private async void OnLoginAppleClicked(object sender, EventArgs e)
         {
-            EnabledBtn();
+            DisableButtons();
 
             try
             {
@@ -333,7 +333,7 @@ namespace cyviDor
                 SecureStorage.Remove("SignInSocial");
                 await Application.Current.MainPage.DisplayAlert(AppResources.MessageError, ex.Message, AppResources.MessageOK);
             }
-            ActivedBtn();
+            EnableButtons();
         }
 
         private async Task LoginCouchbase(User userLogin)
@@ -401,7 +401,7 @@ namespace cyviDor
 
         }
 
-        private void EnabledBtn() {
+        private void DisableButtons() {
             activityIndicator.IsRunning = true;
             signIn.IsEnabled = false;
             createAccount.IsEnabled = false;
@@ -410,7 +410,7 @@ namespace cyviDor
             BtnLoginApple.IsEnabled = false;
         }
 
-        private void ActivedBtn() {
+        private void EnableButtons() {
             signIn.IsEnabled = true;
             createAccount.IsEnabled = true;
             BtnLoginGoogle.IsEnabled = true;

@@ -90,10 +90,10 @@ namespace cyviDor.Controller
             }
             catch (Exception)
             {
-                ChargeResponse banklist = new ChargeResponse();
-                banklist.Status = "ERROR";
-                banklist.Message = "Error al realizar la transacción!";
-                return banklist;
+                ChargeResponse errorResponse = new ChargeResponse();
+                errorResponse.Status = "ERROR";
+                errorResponse.Message = "Error al realizar la transacción!";
+                return errorResponse;
             }
         }
 

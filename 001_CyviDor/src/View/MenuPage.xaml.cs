@@ -141,8 +141,8 @@ namespace cyviDor.View
         #region private methods
         private async Task refreshData()
         {
-            var apiController1 = new MenuController();
-            menu = await apiController1.GetMenuAsync();
+            var menuController = new MenuController();
+            menu = await menuController.GetMenuAsync();
             CategoryListAll = new ObservableCollection<CategoryMenu>();
 
             List<string> catList = new List<string>();
