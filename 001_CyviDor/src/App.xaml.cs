@@ -25,10 +25,10 @@ namespace cyviDor
         public App(string refreshedToken)
         {
             //Get clave configura por el usuario o la que viene  por default del dispositivo 
-            var language = Preferences.Get("Language", Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName.ToString());
+            var language = Preferences.Get("Language", Thread.CurrentThread.CurrentUICulture.TwoLetterISOLanguageName);
 
-            Thread.CurrentThread.CurrentUICulture = new CultureInfo(language.ToString()); // Guarda el lenguaje 
-            AppResources.Culture = new CultureInfo(language.ToString());
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo(language); // Guarda el lenguaje 
+            AppResources.Culture = new CultureInfo(language);
 
             //Inicializa componentes
             InitializeComponent();

@@ -33,7 +33,6 @@ namespace cyviDor
             var user = new User();
             var userController =  new UserController();
             var configController = new ConfigController();
-            UtilText utilText = new UtilText();
             user.FirstName = firstName.Text;
             user.LastName = lastName.Text;
             user.Email = string.IsNullOrEmpty(email.Text)?email.Text:email.Text.Trim();

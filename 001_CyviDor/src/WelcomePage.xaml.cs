@@ -115,7 +115,6 @@ namespace cyviDor
                 Application.Current.Properties["AuthToken"] = Token;
                 Application.Current.Properties["IsLoggedGuess"] = Boolean.TrueString;
             }
-            new MenuPage();
             Application.Current.MainPage = new MenuDetailPage();
             await Navigation.PopAsync();
         }
@@ -255,7 +254,6 @@ namespace cyviDor
                 if (loginResponse.Status == FacebookActionStatus.Completed)
                 {
                     Token = _facebookClientManager.ActiveToken;
-                    var userController = new UserController();
                     var userFacebook = new User();
 
                     var fields = new[] {"email", "first_name", "gender", "last_name", "birthday"};

@@ -57,8 +57,7 @@ namespace cyviDor.Controller
         }
         internal async Task<UserResponse> UserValidate(UserRequest userRequest)
         {
-            var uR = userRequest;
-            string result = JsonConvert.SerializeObject(uR);
+            string result = JsonConvert.SerializeObject(userRequest);
             var response = await new UtilRest().Post(UtilRest.URI_USER_VALIDATE, result);
             var us = JsonConvert.DeserializeObject<UserResponse>(response);
             if (us.IsError == false)

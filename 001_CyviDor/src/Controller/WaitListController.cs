@@ -12,8 +12,7 @@ namespace cyviDor.Controller
     {
         internal async Task<WaitListResponse> saveWaitList(WaitList waitList)
         {
-            var wL = waitList;
-            string result = JsonConvert.SerializeObject(wL);
+            string result = JsonConvert.SerializeObject(waitList);
             var response = await new UtilRest().Post(UtilRest.URI_WAITLIST, result);
             if (response.Equals("Error"))
             {
@@ -30,8 +29,7 @@ namespace cyviDor.Controller
 
         internal async Task<WaitListResponse> putWaitList(WaitList waitList)
         {
-            var wL = waitList;
-            string result = JsonConvert.SerializeObject(wL);
+            string result = JsonConvert.SerializeObject(waitList);
             var response = await new UtilRest().Put(UtilRest.URI_WAITLIST, result);
             var wls = JsonConvert.DeserializeObject<WaitListResponse>(response);
             if (wls != null)
@@ -60,7 +58,7 @@ namespace cyviDor.Controller
             WaitList waitList = null;
             if (response != null)
             {
-                waitList = JsonConvert.DeserializeObject<WaitList>(response.ToString());
+                waitList = JsonConvert.DeserializeObject<WaitList>(response);
             }
             return waitList;
         }

@@ -19,7 +19,7 @@ namespace cyviDor.View {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class DeliveryPage : ContentPage {
         
-        public static readonly BindableProperty FocusOriginCommandProperty = BindableProperty.Create("FocusOriginCommand" , typeof(ICommand) , typeof(DeliveryPage) , null , BindingMode.TwoWay , null , null , null , null , null);
+        public static readonly BindableProperty FocusOriginCommandProperty = BindableProperty.Create("FocusOriginCommand" , typeof(ICommand) , typeof(DeliveryPage) , null , BindingMode.TwoWay);
         
         ObservableCollection<Address> _addressList;
         
@@ -331,7 +331,6 @@ namespace cyviDor.View {
                 if (!await DisplayAlert(AppResources.LbDeliveryConfirmAddress , originEntry.Text + " " + indications.Text + ", " + city.Text , AppResources.MessageOK , AppResources.MessageCancel)) {
                     return;
                 }
-                new UtilText();
                 Order.Delivery.Address.Locality = city.Text;
                 if (!string.IsNullOrEmpty(originEntry.Text)) {
                     Order.Delivery.Address.FormattedAddress = originEntry.Text.Trim().ToUpper();

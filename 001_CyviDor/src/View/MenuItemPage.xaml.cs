@@ -235,7 +235,6 @@ namespace cyviDor.View
         /// </summary>
         private void OnCollectionViewSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var previousSelection = e.PreviousSelection;
             var currentSelection = e.CurrentSelection;
 
             var collectionView = (CollectionView)sender;

@@ -241,7 +241,7 @@ namespace cyviDor.View
                 {
                     MenuListView.IsRefreshing = true;
 
-                    await (refreshData());
+                    await refreshData();
 
                     hasLoaded = true;
                 }
@@ -250,9 +250,8 @@ namespace cyviDor.View
                 updateTitle();
 
             }
-            catch (HttpRequestException w)
+            catch (HttpRequestException)
             {
-                _ = w;
                 hasLoaded = false;
                 // a veces se todo el proceso de autenticacion en este punto, 
                 // para prevenir la aplicacion se re-llama al metodo para re-autenticar en este punto
@@ -327,7 +326,7 @@ namespace cyviDor.View
 
             var tcsOrderItem = new TaskCompletionSource<OrderItem>();
 
-            Menu itemData = (Menu)(e.Item as Menu);
+            Menu itemData = e.Item as Menu;
 
             Menu itemDataClon = itemData.Clone(itemData);
 
@@ -411,7 +410,7 @@ namespace cyviDor.View
         async void MenuListView_Refreshing(object sender, EventArgs e)
         {
             MenuListView.IsRefreshing = true;
-            await (refreshData());
+            await refreshData();
             MenuListView.IsRefreshing = false;
         }
 

@@ -44,7 +44,6 @@ namespace cyviDor.View
         public MyOrdersPage(User _user)
         {
             InitializeComponent();
-            user = new User();
             user = _user;
         }
 

@@ -49,7 +49,7 @@ namespace cyviDor.View
             lblEnterprise.Text = enterprise_;
             lblDateTransaction.Text = dateTransaction_;
             lblStatus.Text = status_;
-            lblReferenceCode.Text = referenceCode.ToString();
+            lblReferenceCode.Text = referenceCode;
             lblTransactionId.Text = transactionId_;
             lblCus.Text = cus_;
             lblPseBank.Text = pseBank_;

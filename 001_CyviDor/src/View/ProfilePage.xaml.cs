@@ -44,7 +44,6 @@ namespace cyviDor.View
         public ProfilePage(User _user)
         {
             InitializeComponent();
-            user = new User();
             user = _user;
             auth = DependencyService.Get<IAuth>();
             LoadUserProfile();
@@ -105,8 +104,8 @@ namespace cyviDor.View
                     if (SelectedLanguage != null)
                     {
                         Preferences.Set("Language", SelectedLanguage.Code);                  
-                        Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo(SelectedLanguage.Code.ToString());
-                        AppResources.Culture = new System.Globalization.CultureInfo(SelectedLanguage.Code.ToString());
+                        Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo(SelectedLanguage.Code);
+                        AppResources.Culture = new System.Globalization.CultureInfo(SelectedLanguage.Code);
                     }
 
                     await DisplayAlert(AppResources.MessageSuccess, response.Response.ResponseMessage, AppResources.MessageOK);

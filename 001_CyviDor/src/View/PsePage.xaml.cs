@@ -168,7 +168,7 @@ namespace cyviDor.View
             }
 
             
-            double total = (double)order.Total.Value;
+            double total = order.Total.Value;
 
             if (!await createChargePse(pseCodeBank, name_, userType, typeId, Id, total, order))
             {
@@ -310,7 +310,7 @@ namespace cyviDor.View
         {
             try
             {
-                if (string.IsNullOrEmpty(name.Text.ToString()))
+                if (string.IsNullOrEmpty(name.Text))
                 {
                     return false;
                 }
@@ -347,8 +347,8 @@ namespace cyviDor.View
         {
             try
             {
-                if (string.IsNullOrEmpty(document.Text.ToString()) ||
-                !System.Text.RegularExpressions.Regex.IsMatch(document.Text.ToString(), @"^\d+$") ||
+                if (string.IsNullOrEmpty(document.Text) ||
+                !System.Text.RegularExpressions.Regex.IsMatch(document.Text, @"^\d+$") ||
                 document.Text.Length < 4 ||
                 document.Text.Length > 21)
                 {

@@ -109,8 +109,6 @@ namespace cyviDor.View
         private async Task refreshData()
         {
             WaitListController controller = new WaitListController();
-            var dateValidation = DateTime.Now;
-            dateValidation.ToString(Util.UtilConstants.FORMAT_DATE);
             var items = await controller.GetWaitListsAll();
             this.waitListArray = new ObservableCollection<WaitListState>();
 
@@ -246,7 +244,7 @@ namespace cyviDor.View
                 configClient = await controller.GetConfigClientAsync();
                 if (waitList.Location != null)
                 {
-                    waitList.Location = ((List<Location>)configClient.Client.Locations).Find(item => item.Name == waitList.Location.Name);
+                    waitList.Location = configClient.Client.Locations.Find(item => item.Name == waitList.Location.Name);
                     lblLocation.Text = AppResources.LbLocation + waitList.Location.Name.ToUpper();
                 }
                 else
@@ -307,7 +305,6 @@ namespace cyviDor.View
 
         private async void Button_ClickedAddList(object sender, EventArgs e)
         {
-            WaitListController WaitListController = new WaitListController();
             if (waitList.Location == null || lblLocation.Text.Equals(AppResources.LbPHLocation))
             {
                 await DisplayAlert(AppResources.MessageFailed, AppResources.MessageErrorConfigLocations, AppResources.MessageOK);
